@@ -1,0 +1,21 @@
+using UnityEngine;
+
+public static class Utils
+{
+    public static Bounds BoundingBox(params Collider[] colliders)
+    {
+        // An empty input gives a zero-size Bounds at the origin.
+        if (colliders.Length < 1)
+        {
+            return new Bounds();
+        }
+        // Starts from the first collider, not new Bounds(), so the origin is not pulled in.
+        Bounds b = colliders[0].bounds;
+        for (int i = 1; i < colliders.Length; i++)
+        {
+            Collider collider = colliders[i];
+            b.Encapsulate(collider.bounds);
+        }
+        return b;
+    }
+}
