@@ -1,0 +1,50 @@
+// Stand-in for Unity's UnityEvent and UnityAction types: listener lists the scripts and host use.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.Events;
+
+public delegate void UnityAction();
+public delegate void UnityAction<T0>(T0 arg0);
+public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+public abstract class UnityEventBase
+{
+    internal List<Delegate> _listeners = new();
+
+    internal UnityEventBase Copy()
+    {
+        var e = (UnityEventBase)MemberwiseClone();
+        e._listeners = _listeners.ToList();
+        return e;
+    }
+}
+
+public class UnityEvent : UnityEventBase
+{
+    public void AddListener(UnityAction call) => _listeners.Add(call);
+    public void RemoveListener(UnityAction call) => _listeners.Remove(call);
+
+    public void Invoke()
+    {
+        foreach (UnityAction a in _listeners.ToList())
+        {
+            a();
+        }
+    }
+}
+
+public class UnityEvent<T0> : UnityEventBase
+{
+    public void AddListener(UnityAction<T0> call) => _listeners.Add(call);
+    public void RemoveListener(UnityAction<T0> call) => _listeners.Remove(call);
+
+    public void Invoke(T0 arg0)
+    {
+        foreach (UnityAction<T0> a in _listeners.ToList())
+        {
+            a(arg0);
+        }
+    }
+}
