@@ -49,7 +49,7 @@ public enum UserStatus
 
 public static class RequestExtension 
 {
-    private static string _baseUrl = "https://game-api.example";
+    private static string _baseUrl = System.Environment.GetEnvironmentVariable("GAME_API_URL") ?? "https://game-api.example";
 
     /// <summary>
     /// url() appends these paths to the base url.

@@ -12,7 +12,7 @@ public class GameModeFactory
 
         switch (gm)
         {
-            case GameMode.PropHunt:
+            case GameMode.PH:
                 var gmManagerAsPH = gmManager as GM_PropHunt;
                 gmManagerAsPH.doorAnimator = gmRefs.huntersDoorAnimator;
                 gmManagerAsPH.timeToReleaseHunters = RoomProperties.GetHideDuration(PhotonNetwork.room);

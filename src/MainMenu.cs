@@ -73,7 +73,7 @@ public class MainMenu : bl_PhotonHelper
     {
         _CheckDisconnected();
         Singleton<ConnectionChecker>.Instance.changed.AddListener(_ConnectionChanged);
-        if(Singleton<ConnectionChecker>.Instance.m_currentState == ConnectionState.disconnected)
+        if(Singleton<ConnectionChecker>.Instance.m_currentState == ConnectionState.Disconnected)
         {
             if (_reconnection == null)
             {
@@ -423,9 +423,9 @@ public class MainMenu : bl_PhotonHelper
     {
         switch (newState)
         {
-            case ConnectionState.connected:
+            case ConnectionState.Connected:
                 break;
-            case ConnectionState.disconnected:
+            case ConnectionState.Disconnected:
                 _interface.ShowConnectionErrorMessage(Singleton<ConnectionChecker>.Instance.m_error);
                 _reconnection = StartCoroutine(_Reconnect());
                 break;
@@ -445,7 +445,7 @@ public class MainMenu : bl_PhotonHelper
     public void CheckConnected()
     {
         _interface.CloseConnectionErrorMessage();
-        if (Singleton<ConnectionChecker>.Instance.m_currentState == ConnectionState.disconnected)
+        if (Singleton<ConnectionChecker>.Instance.m_currentState == ConnectionState.Disconnected)
         {
             _interface.ShowConnectionErrorMessage(Singleton<ConnectionChecker>.Instance.m_error);
         }
@@ -469,7 +469,7 @@ public class MainMenu : bl_PhotonHelper
         float messageTime = 8f;
         var waiting = new WaitForSeconds(tryPeriod);
         float waitTime = 0f;
-        while (Singleton<ConnectionChecker>.Instance.m_currentState == ConnectionState.disconnected)
+        while (Singleton<ConnectionChecker>.Instance.m_currentState == ConnectionState.Disconnected)
         {
             Debug.Log("reconnecting");
             _interface.ChangeWindow(MenuState.Connecting);

@@ -40,9 +40,9 @@ public abstract class Singleton<T> : MonoBehaviour where T: MonoBehaviour
     }
 }
 
-public class SharedInstance<T> where T : MonoBehaviour
+public class PersistentInstance<T> where T : MonoBehaviour
 {
-    public SharedInstance() {}
+    public PersistentInstance() {}
 
     private static List<MonoBehaviour> _instances = new List<MonoBehaviour>();
 

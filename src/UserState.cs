@@ -24,6 +24,11 @@ public enum ServerConnection{
     MasterServer, GameServer, NameServer
 }
 
-public enum UserStatus{
-    regular, banned, admin, moder
+public static class TeamExtensions
+{
+    // The lower-case name is the analytics key (Metrica).
+    public static string name(this Team team)
+    {
+        return team.ToString().ToLowerInvariant();
+    }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 public static class Utils
@@ -17,5 +18,20 @@ public static class Utils
             b.Encapsulate(collider.bounds);
         }
         return b;
+    }
+}
+
+public static class Extension
+{
+    // Fisher-Yates with UnityEngine.Random, so the order follows Unity's random state.
+    public static void Shuffle<T>(IList<T> list)
+    {
+        for (int i = list.Count - 1; i > 0; i--)
+        {
+            int j = Random.Range(0, i + 1);
+            T tmp = list[i];
+            list[i] = list[j];
+            list[j] = tmp;
+        }
     }
 }

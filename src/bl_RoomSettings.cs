@@ -310,6 +310,12 @@ public class bl_RoomSettings : bl_MonoBehaviour, RoomLobby.IDelegate
         _ChangeStateMaster(RoomState.inGame);
     }
 
+    public void SearchAnotherRoom()
+    {
+        // Leaves for the menu the way the -1 level does.
+        FinishGame(-1, false);
+    }
+
     /// <summary>
     /// called by master
     /// </summary>
@@ -319,7 +325,7 @@ public class bl_RoomSettings : bl_MonoBehaviour, RoomLobby.IDelegate
 
         if ( newState == RoomState.finishing )
         {
-            PropHunt.Globals.RefreshConfig(force: true);
+            PropHunt.Globals.RefreshConfig();
         }
     }
 
@@ -380,7 +386,7 @@ public class bl_RoomSettings : bl_MonoBehaviour, RoomLobby.IDelegate
                 level = -1;
                 break;
             //New round
-            case RoundStyle.Infinite:
+            case RoundStyle.Rounds:
                 level = SceneManager.GetActiveScene().buildIndex;
                 break;
             //new random level

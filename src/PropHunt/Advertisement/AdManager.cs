@@ -86,7 +86,7 @@ namespace PropHunt.Advertisement
             Singleton<AppodealManager>.Instance.interstitialClosed += cb;
             Singleton<AppodealManager>.Instance.interstitialFailed += cb;
 
-            var t = new Timer(o => 
+            var t = new System.Threading.Timer(o => 
             {
                 if (cb != null)
                 {
@@ -116,7 +116,7 @@ namespace PropHunt.Advertisement
             Singleton<AppodealManager>.Instance.rewardedClosed += cb;
             Singleton<AppodealManager>.Instance.rewardedFailed += cb;
 
-            var t = new Timer(o => 
+            var t = new System.Threading.Timer(o => 
             {
                 if (cb != null)
                 {

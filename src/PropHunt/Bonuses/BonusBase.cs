@@ -55,12 +55,12 @@
                        var money  = reward.value * (reward.increase ? 1 : -1);
                        PlayerInfo.Instance.money += money;
 
-                       Metrica.BonusUse(bonusId, isSuccess: true);
+                       Metrica.BonusUse(bonusId, success: true);
                    })
                   .Catch(e =>
                    {
                        PlayerInfo.Instance.money = 0;
-                       Metrica.BonusUse(bonusId, isSuccess: false);
+                       Metrica.BonusUse(bonusId, success: false);
                    });
           }
       }

@@ -1,0 +1,5 @@
+public enum DetectorMode
+{
+    point,
+    area
+}

@@ -1,0 +1,10 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class GunSounds
+{
+    public AudioClip FireSound;
+    public AudioClip ReloadSound;
+    public AudioClip ReloadSound2;
+}
