@@ -34,9 +34,10 @@ public class Commands
             ["room"] = ("<name> <maxPlayers> [key=value...]  a room made by another client: MenuUI.RoomProps(random) and GameStart, then these", Room),
             ["player"] = ("<nick>  a remote player joins your room", a => _players[a[0]] = PhotonServer.AddRemotePlayer(PhotonNetwork.room != null ? a[0] : throw new InvalidOperationException("not in a room"))),
             ["leave"] = ("<nick>  a remote player leaves", Leave),
-            ["prop"] = ("<nick> key=value...  set a remote player's properties", a => PhotonServer.SetRemotePlayerProperties(Player(a[0]), Props(a.Skip(1), new Hashtable()))),
+            ["prop"] = ("<nick> key=value...  set a remote player's properties (typed as yours: Team=Delta)", a => PhotonServer.SetRemotePlayerProperties(Player(a[0]), Props(a.Skip(1), new Hashtable(), PhotonNetwork.player.CustomProperties))),
             ["drop"] = ("  the server drops the connection", a => PhotonServer.DropConnection()),
             ["rpcs"] = ("  the RPCs sent to other players", Rpcs),
+            ["seed"] = ("<n>  seed UnityEngine.Random (the team shuffle, random props) for a repeatable run", a => UnityEngine.Random.InitState(int.Parse(a[0]))),
             ["help"] = ("  this list", Help),
             ["quit"] = ("  end the program", a => Quit = true),
         };
@@ -161,10 +162,13 @@ public class Commands
     void Pointer(string[] a)
     {
         var target = Find(a[1]).transform;
-        var data = new PointerEventData();
+        // As the event system gives them: the camera of a Screen Space - Camera canvas, and the pointer is the mouse.
+        var camera = target.GetComponentInParent<Canvas>()?.worldCamera;
+        var data = new PointerEventData { enterEventCamera = camera, pressEventCamera = camera };
         if (a.Length > 3)
         {
             data.position = new Vector2(float.Parse(a[2], Inv), float.Parse(a[3], Inv));
+            EngineHost.MousePosition = data.position;
         }
         switch (a[0])
         {
@@ -197,7 +201,7 @@ public class Commands
     {
         var room = PhotonNetwork.room;
         Console.WriteLine("photon: " + (PhotonNetwork.connected ? "connected" : "not connected") + ", region " + PhotonServer.Region
-            + (room != null ? ", room " + room.Name + " with " + PhotonNetwork.playerList.Length + " players" : ", no room"));
+            + (room != null ? ", room " + room.Name + " with " + PhotonNetwork.playerList.Length + "/" + room.MaxPlayers + " players " + Format(room.CustomProperties) : ", no room"));
         var roots = a.Length > 0 ? new[] { Find(a[0]) } : EngineHost.Roots.Where(r => r.activeSelf).ToArray();
         foreach (var root in roots)
         {
@@ -320,7 +324,9 @@ public class Commands
         var text = g.GetComponent<Text>();
         if (text != null)
         {
-            return ": \"" + text.text + "\"";
+            // A coloured text (a ready player's row) shows its colour.
+            var c = text.color;
+            return ": \"" + text.text + "\"" + (c.r + c.g + c.b < 3f ? string.Format(Inv, " rgb({0} {1} {2})", c.r, c.g, c.b) : "");
         }
         var field = g.GetComponent<InputField>();
         if (field != null)
@@ -338,7 +344,18 @@ public class Commands
             return toggle.isOn ? ": on" : ": off";
         }
         var dropdown = g.GetComponent<Dropdown>();
-        return dropdown != null ? ": option " + dropdown.value : null;
+        if (dropdown != null)
+        {
+            return ": option " + dropdown.value;
+        }
+        // An icon shows its sprite, a sound source the clip it plays.
+        var image = g.GetComponent<Image>();
+        if (image != null && image.sprite != null)
+        {
+            return ": [" + image.sprite.name + "]";
+        }
+        var audio = g.GetComponent<AudioSource>();
+        return audio != null && audio.isPlaying ? ": playing " + audio.clip.name : null;
     }
 
     PhotonPlayer Player(string nick)
@@ -347,8 +364,8 @@ public class Commands
             : PhotonNetwork.playerList.FirstOrDefault(p => p.NickName == nick) ?? throw new ArgumentException("no player " + nick);
     }
 
-    // key=value pairs into props; a value keeps the type of the one it replaces (an enum by name).
-    static Hashtable Props(IEnumerable<string> pairs, Hashtable props)
+    // key=value pairs into props; a value keeps the type of the one it replaces, or of the same key in like (an enum by name).
+    static Hashtable Props(IEnumerable<string> pairs, Hashtable props, Hashtable like = null)
     {
         foreach (var pair in pairs)
         {
@@ -359,7 +376,7 @@ public class Commands
             }
             var key = pair.Substring(0, eq);
             var text = pair.Substring(eq + 1);
-            var old = props[key];
+            var old = props[key] ?? like?[key];
             props[key] = old != null ? Value(text, old.GetType()) : Value(text, null);
         }
         return props;

@@ -496,7 +496,7 @@ public class MenuUI : MonoBehaviour
         roomProp.Add("State", RoomState.lobby);
         roomProp.Add("RoundNumber", 1);
         // Values from gameConfig for this scene are merged in last.
-        roomProp.Merge(PropHunt.Globals.gameConfig.RoomProps(scene));
+        roomProp.Merge(PropHunt.Globals.gameConfig.RoomProps(scene + 1)); // by build index: the levels follow the menu (0)
         return roomProp;
     }
 

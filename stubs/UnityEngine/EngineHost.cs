@@ -28,6 +28,7 @@ public static class EngineHost
     static readonly List<(Object obj, float at)> _destroyQueue = new();
     static readonly List<Component> _deferred = new();
     static readonly Dictionary<(Type, string), MethodInfo> _methods = new();
+    static readonly MethodInfo _memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
     static int _building;
     static bool _endPass;
     static float _fixedTime;
@@ -117,6 +118,14 @@ public static class EngineHost
     public static void Reset()
     {
         _objects.Where(g => g.transform.parent is null).ToList().ForEach(DestroyNow);
+        // Objects made by OnDestroy handlers go too, without messages.
+        foreach (var g in _objects)
+        {
+            g._destroyed = true;
+            g.Components.ForEach(c => c._destroyed = true);
+        }
+        _objects.Clear();
+        _scripts.Clear();
         _resources.Values.ToList().ForEach(o => o._destroyed = true);
         _resources.Clear();
         _scenes.Clear();
@@ -161,9 +170,9 @@ public static class EngineHost
         {
             m.Invoke(target, m.GetParameters().Length == 0 ? null : new[] { arg });
         }
-        catch (TargetInvocationException e)
+        catch (Exception e)
         {
-            Debug.LogException(e.InnerException);
+            Debug.LogException(e is TargetInvocationException t ? t.InnerException : e);
         }
         return true;
     }
@@ -380,16 +389,7 @@ public static class EngineHost
         root._name = source._name + "(Clone)";
         foreach (var pair in map.Where(p => p.Key is Component).ToList())
         {
-            for (var t = pair.Key.GetType(); t != typeof(Component); t = t.BaseType)
-            {
-                foreach (var f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                {
-                    if (!f.IsDefined(typeof(NonSerializedAttribute), false))
-                    {
-                        f.SetValue(pair.Value, Remap(f.GetValue(pair.Key), map));
-                    }
-                }
-            }
+            CopyFields(pair.Key, pair.Value, typeof(Component), map);
         }
         if (parent != null)
         {
@@ -425,7 +425,21 @@ public static class EngineHost
         return go;
     }
 
-    // Arrays and lists become new collections; references into the copied hierarchy point at the copy.
+    static void CopyFields(object from, object to, Type stop, Dictionary<Object, Object> map)
+    {
+        for (var t = from.GetType(); t != stop; t = t.BaseType)
+        {
+            foreach (var f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (!f.IsDefined(typeof(NonSerializedAttribute), false))
+                {
+                    f.SetValue(to, Remap(f.GetValue(from), map));
+                }
+            }
+        }
+    }
+
+    // Arrays, lists and the game's [Serializable] classes become new copies; references into the copied hierarchy point at the copy.
     static object Remap(object value, Dictionary<Object, Object> map)
     {
         switch (value)
@@ -440,7 +454,11 @@ public static class EngineHost
                 }
                 return n;
             case Events.UnityEventBase ev:
-                return ev.Copy();
+                return ev.Copy(map);
+            case object s when !(s is Delegate) && s.GetType().IsClass && s.GetType().IsSerializable && s.GetType().Assembly != typeof(object).Assembly:
+                var copy = _memberwiseClone.Invoke(s, null);
+                CopyFields(s, copy, typeof(object), map);
+                return copy;
             default:
                 return value;
         }

@@ -13,10 +13,11 @@ public abstract class UnityEventBase
 {
     internal List<Delegate> _listeners = new();
 
-    internal UnityEventBase Copy()
+    // As Instantiate does for a persistent listener: one whose target is inside the copied hierarchy calls the copy.
+    internal UnityEventBase Copy(Dictionary<Object, Object> map)
     {
         var e = (UnityEventBase)MemberwiseClone();
-        e._listeners = _listeners.ToList();
+        e._listeners = _listeners.Select(d => d.Target is Object o && map.TryGetValue(o, out var c) ? Delegate.CreateDelegate(d.GetType(), c, d.Method) : d).ToList();
         return e;
     }
 }
