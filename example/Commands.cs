@@ -37,6 +37,8 @@ public class Commands
             ["prop"] = ("<nick> key=value...  set a remote player's properties (typed as yours: Team=Delta)", a => PhotonServer.SetRemotePlayerProperties(Player(a[0]), Props(a.Skip(1), new Hashtable(), PhotonNetwork.player.CustomProperties))),
             ["drop"] = ("  the server drops the connection", a => PhotonServer.DropConnection()),
             ["rpcs"] = ("  the RPCs sent to other players", Rpcs),
+            ["rpc"] = ("<object> <method> [args...]  another client's RPC to you: the [PunRPC] method on the object's view", a => Find(a[0]).GetComponent<PhotonView>().RPC(a[1], PhotonNetwork.player, a.Skip(2).Select(x => Value(x, null)).ToArray())),
+            ["avatar"] = ("<nick> <prop>  a remote player's prop player (named after it), its stream naming that prop", Avatar),
             ["seed"] = ("<n>  seed UnityEngine.Random (the team shuffle, random props) for a repeatable run", a => UnityEngine.Random.InitState(int.Parse(a[0]))),
             ["help"] = ("  this list", Help),
             ["quit"] = ("  end the program", a => Quit = true),
@@ -227,6 +229,17 @@ public class Commands
     {
         PhotonServer.RemoveRemotePlayer(Player(a[0]));
         _players.Remove(a[0]);
+    }
+
+    // As PUN instantiates another player's object: the copy's view has that player's ID from its Awake.
+    void Avatar(string[] a)
+    {
+        var view = UnityEngine.Object.FindObjectOfType<bl_GameManager>().m_propPlayerPrefab.photonView;
+        view.viewID = Player(a[0]).ID * 1000 + 1;
+        var copy = UnityEngine.Object.Instantiate(view);
+        view.viewID = 0;
+        copy.name = a[0];
+        PhotonServer.Serialize(copy, a[1]);
     }
 
     void Rpcs(string[] a)

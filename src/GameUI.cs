@@ -1,3 +1,4 @@
+using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -30,6 +31,29 @@ public class GameUI : MonoBehaviour
     public Text m_scoreboardText;
     public Text m_shapeText;
     public FinalUI m_finalUI;
+    public KillFeedUI m_killFeed;
+    public KillcamUI m_killcam;
+
+    void OnEnable()
+    {
+        bl_EventHandler.OnKillFeed += m_killFeed.AddLine;
+        bl_EventHandler.OnKillFeed += _ShowKillcam;
+    }
+
+    void OnDisable()
+    {
+        bl_EventHandler.OnKillFeed -= m_killFeed.AddLine;
+        bl_EventHandler.OnKillFeed -= _ShowKillcam;
+    }
+
+    // The local player's death shows who killed it.
+    void _ShowKillcam(KillFeed feed)
+    {
+        if (feed.Killed != PhotonNetwork.player.NickName) return;
+        m_killcam.SetKillerName(feed.Killer);
+        m_killcam.UpdateTargetName(feed.Killed);
+        m_killcam.gameObject.SetActive(true);
+    }
 
     public void SetConstantMessage(string message)
     {
@@ -71,6 +95,18 @@ public class GameUI : MonoBehaviour
         foreach (var reward in rewards)
         {
             m_finalUI.AddReward(reward.label, reward.value * (reward.increase ? 1 : -1));
+        }
+        m_finalUI.SetRoundResult(bl_GameManager.WonTeam == PhotonNetwork.player.GetPlayerTeam());
+        StartCoroutine(_CountDown(PhotonNetwork.room.GetMatchResultDuration()));
+    }
+
+    // The results stay up for the room's MatchResult seconds, until the next level loads.
+    IEnumerator _CountDown(int seconds)
+    {
+        for (; seconds >= 0; seconds--)
+        {
+            m_finalUI.SetTimeLeft(seconds);
+            yield return new WaitForSeconds(1f);
         }
     }
 }

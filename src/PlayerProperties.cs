@@ -80,13 +80,12 @@ public static class PlayerProperties
     }
 
     /// <summary>
-    /// Runs once the player has loaded the level: no team, no score, not playing yet, and ready,
-    /// which RoomLobby waits for. All keys go in one update.
+    /// Runs once the player has loaded the level: no score, not playing yet, and ready, which
+    /// RoomLobby waits for. All keys go in one update. The team stays, as the next round swaps it.
     /// </summary>
     public static void ResetProperties(this PhotonPlayer player)
     {
         Hashtable ht = new Hashtable();
-        ht.Add(Keys.Team, Team.None);
         ht.Add(Keys.Kills, 0);
         ht.Add(Keys.Deaths, 0);
         ht.Add(Keys.Playing, false);

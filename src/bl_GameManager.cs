@@ -39,8 +39,7 @@ public class bl_GameManager : MonoBehaviour
     [PunRPC]
     void JoinDelta(string propName)
     {
-        PropController player = Instantiate(m_propPlayerPrefab);
-        player.transform.SetPositionAndRotation(m_deltaSpawn.position, m_deltaSpawn.rotation);
+        PropController player = _Spawn(m_propPlayerPrefab.gameObject, m_deltaSpawn, Team.Delta).GetComponent<PropController>();
         _Join(Team.Delta);
         player.ChangeShape(propName);
         GameUI.Instance.SetShape(true);
@@ -49,8 +48,7 @@ public class bl_GameManager : MonoBehaviour
     [PunRPC]
     void JoinRecon()
     {
-        GameObject player = Instantiate(m_hunterPrefab);
-        player.transform.SetPositionAndRotation(m_reconSpawn.position, m_reconSpawn.rotation);
+        _Spawn(m_hunterPrefab, m_reconSpawn, Team.Recon);
         _Join(Team.Recon);
     }
 
@@ -62,6 +60,19 @@ public class bl_GameManager : MonoBehaviour
         // A spectator may follow anyone.
         m_spectatorCamera.m_team = Team.All;
         m_spectatorCamera.gameObject.SetActive(true);
+        // The panel that names whom the camera follows.
+        GameUI.Instance.SpectatorUI.gameObject.SetActive(true);
+    }
+
+    GameObject _Spawn(GameObject prefab, Transform spawn, Team team)
+    {
+        // As PhotonNetwork.Instantiate does, the copy's view has this player's ID before its Awake.
+        PhotonView view = prefab.GetComponent<PhotonView>();
+        view.viewID = PhotonNetwork.AllocateViewID();
+        GameObject player = Instantiate(prefab, spawn.position, spawn.rotation);
+        view.viewID = 0;
+        player.GetComponent<bl_PlayerSettings>().m_Team = team;
+        return player;
     }
 
     void _Join(Team team)

@@ -150,6 +150,9 @@ public class bl_RoomSettings : bl_MonoBehaviour, RoomLobby.IDelegate
         PhotonPlayer player = playerAndUpdatedProps[0] as PhotonPlayer;
         Hashtable ch = playerAndUpdatedProps[1] as Hashtable;
 
+        // GM_PropHunt reads a wiped team from the players' deaths, so a death is checked here.
+        if (ch.ContainsKey(PlayerProperties.Keys.Deaths) && _roomState == RoomState.inGame) CheckScore();
+
         // Only the master acts, and only mid-round: a player turning Ready now is sent to spectate
         // instead of joining a team.
         if ( ch.ContainsKey("Ready") 
