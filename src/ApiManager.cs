@@ -117,6 +117,12 @@ public class ApiManager : MonoBehaviour
     {
         yield return rq.SendWebRequest();
         Debug.Log("response: " + rq.responseCode);
+        // No reply at all (the service unreachable): reject, or the promise never settles.
+        if (string.IsNullOrEmpty(rq.downloadHandler.text))
+        {
+            pr.Reject(new Exception(rq.error));
+            yield break;
+        }
 
         // The body is parsed whatever the HTTP code, so the JSON status field alone decides
         // success.

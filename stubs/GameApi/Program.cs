@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
@@ -24,7 +25,7 @@ return 0;
 
 public static class GameApiServer
 {
-    // Each start has its own user store; port 0 takes a free port (read it from app.Urls).
+    // Each start has its own user store (GAME_API_USERS: one kept in a file); port 0 takes a free port (read it from app.Urls).
     public static WebApplication Start(int port)
     {
         var builder = WebApplication.CreateSlimBuilder();
@@ -44,10 +45,17 @@ class GameApi
     private static readonly string[] s_getPost = { "GET", "POST" };
     private readonly JsonNode _config;
     private readonly Dictionary<int, User> _users = new Dictionary<int, User>();
+    // GAME_API_USERS, when set, names a file that keeps the users across restarts, as the service's database does.
+    private readonly string _usersFile = Environment.GetEnvironmentVariable("GAME_API_USERS");
+    private static readonly JsonSerializerOptions s_fields = new JsonSerializerOptions { IncludeFields = true };
 
     public GameApi(string configPath)
     {
         _config = JsonNode.Parse(File.ReadAllText(configPath));
+        if (File.Exists(_usersFile))
+        {
+            _users = JsonSerializer.Deserialize<Dictionary<int, User>>(File.ReadAllText(_usersFile), s_fields);
+        }
     }
 
     public void Map(WebApplication app)
@@ -82,6 +90,7 @@ class GameApi
         {
             var user = new User { Uid = _users.Count + 1, Token = Guid.NewGuid().ToString("N"), Username = name, Money = (int)_config["startMoney"] };
             _users.Add(user.Uid, user);
+            SaveUsers();
             return Ok(user);
         }
     }
@@ -151,11 +160,21 @@ class GameApi
             if (int.TryParse(request.Headers["uid"].ToString(), out var uid) && _users.TryGetValue(uid, out var user)
                 && request.Headers.Authorization == "Bearer " + user.Token)
             {
-                return handle(user, form);
+                var result = handle(user, form);
+                SaveUsers();
+                return result;
             }
         }
 
         return Error("not authorized");
+    }
+
+    private void SaveUsers()
+    {
+        if (_usersFile != null)
+        {
+            File.WriteAllText(_usersFile, JsonSerializer.Serialize(_users, s_fields));
+        }
     }
 
     private static IResult Spend(User user, string label, int cost)

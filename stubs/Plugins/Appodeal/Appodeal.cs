@@ -61,6 +61,8 @@ namespace AppodealAds.Unity.Api
             bool loaded = (_initialized & adTypes) == adTypes && !FailNext;
             FailNext = false;
             Debug.Log($"Appodeal: show {Name(adTypes)}" + (loaded ? string.Empty : " failed: no ad loaded"));
+            // Shown from the main thread, which keeps the loop that delivers the answer.
+            PluginLoop.Ensure();
             Dispatcher.InvokeAsync(() =>
             {
                 if (adTypes == INTERSTITIAL && loaded)

@@ -1,6 +1,7 @@
 // Stand-in for UnityToolbag's Dispatcher and IFuture<T>: actions queued from any thread run on the main thread on the next frame.
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using UnityEngine;
 
 namespace UnityToolbag
@@ -17,7 +18,11 @@ namespace UnityToolbag
         {
             lock (_pending)
             {
-                PluginLoop.Ensure();
+                // Other threads (a timer's) only queue: engine objects are made on the main thread.
+                if (PluginLoop.OnMainThread)
+                {
+                    PluginLoop.Ensure();
+                }
                 _pending.Add((Time.frameCount, action));
             }
         }
@@ -42,14 +47,19 @@ namespace UnityToolbag
     {
         private static readonly object _sync = new object();
         private static PluginLoop _instance;
+        private static Thread _mainThread;
+
+        internal static bool OnMainThread => Thread.CurrentThread == _mainThread;
 
         // Work is stamped with Time.frameCount when queued and runs in the first Update of another frame.
         internal static bool Due((int frame, Action action) work) => work.frame != Time.frameCount;
 
+        // Called on the main thread only: by the SDK calls the scripts make, and by main-thread queueing.
         internal static void Ensure()
         {
             lock (_sync)
             {
+                _mainThread = Thread.CurrentThread;
                 if (_instance == null)
                 {
                     var go = new GameObject("PluginLoop");
