@@ -361,11 +361,15 @@ public class Commands
         {
             return ": option " + dropdown.value;
         }
-        // An icon shows its sprite, a sound source the clip it plays.
+        // An icon shows its sprite; a body, a camera or a leaning button where it is and how it is turned; a sound source the clip it plays.
         var image = g.GetComponent<Image>();
         if (image != null && image.sprite != null)
         {
             return ": [" + image.sprite.name + "]";
+        }
+        if (g.GetComponent<Rigidbody>() != null || g.GetComponent<Camera>() != null || g.GetComponent<LeanButton>() != null)
+        {
+            return ": at " + g.transform.position + " turned " + g.transform.eulerAngles;
         }
         var audio = g.GetComponent<AudioSource>();
         return audio != null && audio.isPlaying ? ": playing " + audio.clip.name : null;

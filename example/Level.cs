@@ -29,9 +29,14 @@ public static partial class Scenes
         var door = Add<Animator>("HuntersDoor");
         door.transform.position = new Vector3(0f, 1f, -15f);
         Add<GameModeRefs>("GameModeRefs").huntersDoorAnimator = door;
-        door.AddBehaviour(new PlaySoundScript { soundClip = AudioClip.Create("DoorSound", 1.5f) });
+        door.AddBehaviour(new PlaySoundScript { soundClip = AudioClip.Create("DoorSound", 3f) });
         // The bullets' decals and the guns' casings.
         Add<ObjectPooler>("ObjectPooler");
+        // A wall behind the Delta spawn, right of the hunters' line of fire: the orbit camera comes in before layer 10.
+        var wall = Add<BoxCollider>("Wall");
+        wall.gameObject.layer = 10;
+        wall.center = new Vector3(2.2f, 1.5f, -1.5f);
+        wall.size = new Vector3(3.6f, 3f, 0.2f);
 
         var sceneProps = Add<SceneProps>("SceneProps");
         var lists = new[] { sceneProps.m_0props = new List<Prop>(), sceneProps.m_1props = new List<Prop>(),
