@@ -135,6 +135,7 @@ public static partial class Scenes
         joystick.m_base = Add<RectTransform>("Base", joystick.transform);
         joystick.m_stick = Add<RectTransform>("Stick", joystick.m_base);
         m.moveJoystick = joystick;
+        m.holdButton.SetIcon(new Sprite { name = "Hold" }, new Sprite { name = "Holding" });
         var x = 450f;
         foreach (var b in new[] { m.interactButton, m.holdButton, m.jumpButton })
         {

@@ -30,7 +30,7 @@ public static class NumberFormatter
         if (suffixInd > 0)
         {
             sym -= tail + 1;
-            var tailNum = (number / Mathf.Pow(10f, digits - tail - sym)) % Mathf.Pow(10f, sym);
+            var tailNum = Mathf.Floor((number / Mathf.Pow(10f, digits - tail - sym)) % Mathf.Pow(10f, sym));
             // A zero fraction is left off, so 12000 gives "12k".
             if (tailNum >= 1)
             {

@@ -1,9 +1,10 @@
-// Stand-in for the FPS kit's bl_Bullet: flies ahead, raycasts each step and damages the player it hits.
+// Stand-in for the FPS kit's bl_Bullet: flies ahead, raycasts each step, leaves its impact decal and damages the player it hits.
 using UnityEngine;
 
 public class bl_Bullet : bl_MonoBehaviour
 {
     public float m_LifeTime = 3f;
+    public GameObject m_Decal;
 
     protected bool isNetwork;
     protected Vector3 DirectionFrom;
@@ -36,6 +37,7 @@ public class bl_Bullet : bl_MonoBehaviour
         if (Physics.Raycast(transform.position, transform.forward, out hit, step, Physics.DefaultRaycastLayers)
             && (_ownerHealth == null || !hit.transform.IsChildOf(_ownerHealth.transform)))
         {
+            if (m_Decal != null) ObjectPooler.SharedInstance.QueueObject(m_Decal, hit.point, Quaternion.LookRotation(hit.normal));
             _OnHit(hit);
             Destroy(gameObject);
             return;

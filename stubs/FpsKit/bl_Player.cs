@@ -1,4 +1,4 @@
-// Stand-in for the FPS kit's player parts: bl_BodyPartManager (hit boxes), bl_TilHead, bl_PlayerSettings, bl_FirstPersonController, bl_Ragdoll.
+// Stand-in for the FPS kit's player parts: bl_BodyPartManager (hit boxes), bl_TilHead, bl_PlayerSettings, bl_FirstPersonController (look and walk), bl_Ragdoll.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -68,8 +68,26 @@ public class bl_PlayerSettings : MonoBehaviour
     public Team m_Team;
 }
 
+// Its own player looks with the mouse axes (the body turns, the head pitches) and walks with the move axes.
 public class bl_FirstPersonController : MonoBehaviour
 {
+    public Transform m_Head;
+    public float m_WalkSpeed = 4f;
+
+    private PhotonView _view;
+
+    private void Awake()
+    {
+        _view = GetComponent<PhotonView>();
+    }
+
+    private void Update()
+    {
+        if (_view != null && !_view.isMine) return;
+        transform.Rotate(new Vector3(0f, Input.GetAxis("Mouse X"), 0f));
+        m_Head.Rotate(new Vector3(-Input.GetAxis("Mouse Y"), 0f, 0f));
+        transform.Translate(new Vector3(Input.GetAxis("Horizontal"), 0f, Input.GetAxis("Vertical")) * m_WalkSpeed * Time.deltaTime);
+    }
 }
 
 public class bl_Ragdoll : MonoBehaviour

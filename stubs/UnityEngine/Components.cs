@@ -18,7 +18,12 @@ public class Camera : Behaviour
     }
 }
 
-public class Canvas : Behaviour { }
+[RequireComponent(typeof(RectTransform))]
+public class Canvas : Behaviour
+{
+    // Screen Space - Camera: the camera that gives pointer events on this canvas their event camera (the host reads it).
+    public Camera worldCamera { get; set; }
+}
 
 public class CanvasGroup : Component
 {

@@ -51,6 +51,16 @@ public sealed class GameObject : Object
                 AddComponent(r.m_Type0);
             }
         }
+        if (typeof(Transform).IsAssignableFrom(type))
+        {
+            // As in Unity, adding a RectTransform replaces the plain Transform.
+            var old = _transform;
+            _transform = (Transform)Attach(type);
+            Components.Remove(_transform);
+            Components[0] = _transform;
+            _transform.Take(old);
+            return _transform;
+        }
         var c = Attach(type);
         EngineHost.Activate(c);
         return c;

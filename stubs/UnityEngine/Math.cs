@@ -20,17 +20,10 @@ public struct Vector3
     public static Vector3 left => new(-1, 0, 0);
 
     public float sqrMagnitude => x * x + y * y + z * z;
-    public float magnitude => (float)Math.Sqrt(sqrMagnitude);
-    public Vector3 normalized
-    {
-        get
-        {
-            var m = magnitude;
-            return m > 1e-5f ? this / m : zero;
-        }
-    }
+    public float magnitude => MathF.Sqrt(sqrMagnitude);
+    public Vector3 normalized => magnitude > 1e-5f ? this / magnitude : zero;
 
-    public void Normalize() { this = normalized; }
+    public void Normalize() => this = normalized;
 
     public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
     public static Vector3 Cross(Vector3 a, Vector3 b) => new(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
@@ -40,14 +33,11 @@ public struct Vector3
 
     public static float Angle(Vector3 from, Vector3 to)
     {
-        var d = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-        return d < 1e-15f ? 0f : (float)Math.Acos(Mathf.Clamp(Dot(from, to) / d, -1f, 1f)) * Mathf.Rad2Deg;
+        var d = MathF.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
+        return d < 1e-15f ? 0f : MathF.Acos(Mathf.Clamp(Dot(from, to) / d, -1f, 1f)) * Mathf.Rad2Deg;
     }
 
-    public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-    {
-        return Angle(from, to) * (Dot(axis, Cross(from, to)) < 0 ? -1f : 1f);
-    }
+    public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis) => Angle(from, to) * (Dot(axis, Cross(from, to)) < 0 ? -1f : 1f);
 
     public static Vector3 ProjectOnPlane(Vector3 v, Vector3 normal)
     {
@@ -88,15 +78,8 @@ public struct Vector2
     public static Vector2 one => new(1, 1);
 
     public float sqrMagnitude => x * x + y * y;
-    public float magnitude => (float)Math.Sqrt(sqrMagnitude);
-    public Vector2 normalized
-    {
-        get
-        {
-            var m = magnitude;
-            return m > 1e-5f ? this / m : zero;
-        }
-    }
+    public float magnitude => MathF.Sqrt(sqrMagnitude);
+    public Vector2 normalized => magnitude > 1e-5f ? this / magnitude : zero;
 
     public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => a + (b - a) * Mathf.Clamp01(t);
     public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
@@ -124,10 +107,7 @@ public struct Quaternion
     public static Quaternion identity => new(0, 0, 0, 1);
 
     // Unity's order: z, then x, then y (q = qy * qx * qz).
-    public static Quaternion Euler(float x, float y, float z)
-    {
-        return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
-    }
+    public static Quaternion Euler(float x, float y, float z) => AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
 
     public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
 
@@ -140,14 +120,14 @@ public struct Quaternion
             if (Math.Abs(m12) > 0.99999f)
             {
                 ex = m12 < 0 ? 90f : -90f;
-                ey = (float)Math.Atan2(-2 * (x * z - w * y), 1 - 2 * (y * y + z * z)) * Mathf.Rad2Deg;
+                ey = MathF.Atan2(-2 * (x * z - w * y), 1 - 2 * (y * y + z * z)) * Mathf.Rad2Deg;
                 ez = 0f;
             }
             else
             {
-                ex = (float)Math.Asin(-m12) * Mathf.Rad2Deg;
-                ey = (float)Math.Atan2(2 * (x * z + w * y), 1 - 2 * (x * x + y * y)) * Mathf.Rad2Deg;
-                ez = (float)Math.Atan2(2 * (x * y + w * z), 1 - 2 * (x * x + z * z)) * Mathf.Rad2Deg;
+                ex = MathF.Asin(-m12) * Mathf.Rad2Deg;
+                ey = MathF.Atan2(2 * (x * z + w * y), 1 - 2 * (x * x + y * y)) * Mathf.Rad2Deg;
+                ez = MathF.Atan2(2 * (x * y + w * z), 1 - 2 * (x * x + z * z)) * Mathf.Rad2Deg;
             }
             return new Vector3(Mathf.Repeat(ex, 360f), Mathf.Repeat(ey, 360f), Mathf.Repeat(ez, 360f));
         }
@@ -158,8 +138,8 @@ public struct Quaternion
     {
         axis = axis.normalized;
         var h = angle * Mathf.Deg2Rad * 0.5f;
-        var s = (float)Math.Sin(h);
-        return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(h));
+        var s = MathF.Sin(h);
+        return new Quaternion(axis.x * s, axis.y * s, axis.z * s, MathF.Cos(h));
     }
 
     public static Quaternion LookRotation(Vector3 forward)
@@ -177,7 +157,7 @@ public struct Quaternion
     public static float Angle(Quaternion a, Quaternion b)
     {
         var d = Math.Min(Math.Abs(Dot(a, b)), 1f);
-        return d > 0.999999f ? 0f : (float)Math.Acos(d) * 2f * Mathf.Rad2Deg;
+        return d > 0.999999f ? 0f : MathF.Acos(d) * 2f * Mathf.Rad2Deg;
     }
 
     public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
@@ -220,7 +200,7 @@ public struct Quaternion
 
     Quaternion Normalized()
     {
-        var m = (float)Math.Sqrt(Dot(this, this));
+        var m = MathF.Sqrt(Dot(this, this));
         return m < 1e-10f ? identity : new Quaternion(x / m, y / m, z / m, w / m);
     }
 
@@ -249,25 +229,25 @@ public static class Mathf
     public const float Infinity = float.PositiveInfinity;
     public static readonly float Epsilon = float.Epsilon;
 
-    public static float Sin(float f) => (float)Math.Sin(f);
-    public static float Cos(float f) => (float)Math.Cos(f);
-    public static float Tan(float f) => (float)Math.Tan(f);
-    public static float Asin(float f) => (float)Math.Asin(f);
-    public static float Acos(float f) => (float)Math.Acos(f);
-    public static float Atan(float f) => (float)Math.Atan(f);
-    public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
-    public static float Sqrt(float f) => (float)Math.Sqrt(f);
+    public static float Sin(float f) => MathF.Sin(f);
+    public static float Cos(float f) => MathF.Cos(f);
+    public static float Tan(float f) => MathF.Tan(f);
+    public static float Asin(float f) => MathF.Asin(f);
+    public static float Acos(float f) => MathF.Acos(f);
+    public static float Atan(float f) => MathF.Atan(f);
+    public static float Atan2(float y, float x) => MathF.Atan2(y, x);
+    public static float Sqrt(float f) => MathF.Sqrt(f);
     public static float Abs(float f) => Math.Abs(f);
-    public static float Pow(float f, float p) => (float)Math.Pow(f, p);
-    public static float Log10(float f) => (float)Math.Log10(f);
+    public static float Pow(float f, float p) => MathF.Pow(f, p);
+    public static float Log10(float f) => MathF.Log10(f);
     public static float Sign(float f) => f >= 0f ? 1f : -1f;
     public static float Min(float a, float b) => a < b ? a : b;
     public static float Max(float a, float b) => a > b ? a : b;
     public static int Min(int a, int b) => a < b ? a : b;
     public static int Max(int a, int b) => a > b ? a : b;
-    public static float Floor(float f) => (float)Math.Floor(f);
-    public static float Ceil(float f) => (float)Math.Ceiling(f);
-    public static float Round(float f) => (float)Math.Round(f);
+    public static float Floor(float f) => MathF.Floor(f);
+    public static float Ceil(float f) => MathF.Ceiling(f);
+    public static float Round(float f) => MathF.Round(f);
     public static int FloorToInt(float f) => (int)Math.Floor(f);
     public static int CeilToInt(float f) => (int)Math.Ceiling(f);
     public static int RoundToInt(float f) => (int)Math.Round(f);

@@ -122,13 +122,7 @@ public class MonoBehaviour : Behaviour
         }
     }
 
-    public void StopAllCoroutines()
-    {
-        foreach (var c in EngineHost._coroutines.Where(c => c._owner == (object)this))
-        {
-            c._done = true;
-        }
-    }
+    public void StopAllCoroutines() => EngineHost._coroutines.Where(c => c._owner == (object)this).ToList().ForEach(c => c._done = true);
 
     public void Invoke(string methodName, float time) => InvokeRepeating(methodName, time, 0f);
 

@@ -125,7 +125,8 @@ public class Rigidbody : Component
         if (!isKinematic)
         {
             velocity = (velocity + (_acceleration + (useGravity ? Physics.gravity : Vector3.zero)) * dt) * Math.Max(0f, 1f - drag * dt);
-            angularVelocity += _angularAcceleration * dt;
+            // Unity's defaults: at most 7 rad/s, angular drag 0.05.
+            angularVelocity = Vector3.ClampMagnitude(angularVelocity + _angularAcceleration * dt, 7f) * Math.Max(0f, 1f - 0.05f * dt);
             transform.position += velocity * dt;
             var c = freezeRotation ? RigidbodyConstraints.FreezeRotation : constraints;
             var w = Vector3.Scale(angularVelocity, new Vector3(c.HasFlag(RigidbodyConstraints.FreezeRotationX) ? 0 : 1, c.HasFlag(RigidbodyConstraints.FreezeRotationY) ? 0 : 1, c.HasFlag(RigidbodyConstraints.FreezeRotationZ) ? 0 : 1));

@@ -1,4 +1,5 @@
 // Stand-in for Unity's SceneManager: scenes the host registers, loaded at the end of the frame.
+using System;
 using System.IO;
 using System.Linq;
 using UnityEngine.Events;
@@ -57,7 +58,20 @@ public static class SceneManager
         }
     }
 
-    internal static void RaiseLoaded(Scene scene) => sceneLoaded?.Invoke(scene, LoadSceneMode.Single);
+    internal static void RaiseLoaded(Scene scene)
+    {
+        foreach (UnityAction<Scene, LoadSceneMode> handler in sceneLoaded?.GetInvocationList() ?? new Delegate[0])
+        {
+            try
+            {
+                handler(scene, LoadSceneMode.Single);
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
+        }
+    }
     internal static void ClearHandlers() => sceneLoaded = null;
 }
 

@@ -14,12 +14,23 @@ public class Transform : Component, IEnumerable
     Quaternion _localRotation = Quaternion.identity;
     Vector3 _localScale = Vector3.one;
 
+    internal void Take(Transform old)
+    {
+        (_localPosition, _localRotation, _localScale, _parent, _children) = (old._localPosition, old._localRotation, old._localScale, old._parent, old._children);
+        if (_parent != null)
+        {
+            _parent._children[_parent._children.IndexOf(old)] = this;
+        }
+        _children.ForEach(c => c._parent = this);
+        old._destroyed = true;
+    }
+
     #region hierarchy
     public Transform parent { get => _parent; set => SetParent(value); }
     public Transform root => _parent is null ? this : _parent.root;
     public int childCount => _children.Count;
-    public Transform GetChild(int index) => _children[index];
     public IEnumerator GetEnumerator() => _children.ToList().GetEnumerator();
+    public Transform GetChild(int index) => _children[index];
 
     public void SetParent(Transform p) => SetParent(p, true);
 
@@ -134,7 +145,8 @@ public class Transform : Component, IEnumerable
 public sealed class RectTransform : Transform
 {
     public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
-    public Vector2 anchoredPosition { get; set; }
+    // Anchors together at the parent's pivot: the anchored position is the local one.
+    public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
     public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
     public Vector2 offsetMin { get; set; }
     public Vector2 offsetMax { get; set; }
