@@ -133,7 +133,7 @@ public class LevelTests
         var door = World.Find<GameModeRefs>().huntersDoorAnimator;
         Assert.Equal("close", door.lastTrigger);
 
-        world.Wait(Globals.gameConfig.startDelay + 0.1f);
+        world.Wait((int)PhotonNetwork.room.CustomProperties["StartDelay"] + 0.1f); // the level's own hide time (Hotel has an override)
         Assert.Equal("open", door.lastTrigger);
         Assert.Equal("door opened", Text(world, "KillFeed/Lines/KillFeedLine(Clone)"));
         Assert.Equal("Game started", Text(world, "SystemFeed/Lines/FeedLine(Clone)"));

@@ -56,6 +56,8 @@ public class WatchdogTests
         }
         finally
         {
+            // A ping still in flight would reach the restarted service before the log mark.
+            World.Settle();
             at = world.Log.Length;
             World.StartApi();
         }

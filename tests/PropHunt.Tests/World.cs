@@ -116,10 +116,13 @@ public sealed class World : IDisposable
     {
         for (int i = 0; i < frames; i++)
         {
-            SpinWait.SpinUntil(() => !_coroutines.Cast<Coroutine>().Any(c => _wait.GetValue(c) is UnityWebRequestAsyncOperation { isDone: false }), 10000);
+            Settle();
             EngineHost.Tick(Dt);
         }
     }
+
+    // Waits (up to 10 s of real time) for the web replies that the game's coroutines wait on.
+    public static void Settle() => SpinWait.SpinUntil(() => !_coroutines.Cast<Coroutine>().Any(c => _wait.GetValue(c) is UnityWebRequestAsyncOperation { isDone: false }), 10000);
 
     public void Wait(float seconds) => Tick((int)Math.Round(seconds / Dt));
 
