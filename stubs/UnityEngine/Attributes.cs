@@ -28,21 +28,15 @@ public abstract class PropertyAttribute : Attribute { }
 [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
 public class HeaderAttribute : PropertyAttribute
 {
-    public readonly string header;
-
-    public HeaderAttribute(string header) { this.header = header; }
+    public HeaderAttribute(string header) { }
 }
 
 public sealed class RangeAttribute : PropertyAttribute
 {
-    public readonly float min, max;
-
-    public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
+    public RangeAttribute(float min, float max) { }
 }
 
 public class TooltipAttribute : PropertyAttribute
 {
-    public readonly string tooltip;
-
-    public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
+    public TooltipAttribute(string tooltip) { }
 }

@@ -53,17 +53,9 @@ public class ParticleSystem : Component
     public bool isPlaying { get; private set; }
 
     public void Play() => isPlaying = true;
-    public void Stop() => isPlaying = false;
 }
 
-public struct AnimatorStateInfo
-{
-    readonly string _name;
-
-    internal AnimatorStateInfo(string name) { _name = name; }
-
-    public bool IsName(string name) => _name == name;
-}
+public struct AnimatorStateInfo { }
 
 public abstract class StateMachineBehaviour : Object
 {
@@ -72,18 +64,12 @@ public abstract class StateMachineBehaviour : Object
 
 public class Animator : Behaviour
 {
-    readonly Dictionary<string, object> _parameters = new();
     readonly List<StateMachineBehaviour> _behaviours = new();
 
     public float speed { get; set; } = 1f;
     public string lastTrigger { get; private set; }
 
     public void AddBehaviour(StateMachineBehaviour behaviour) => _behaviours.Add(behaviour);
-
-    public void SetBool(string name, bool value) => _parameters[name] = value;
-    public void SetFloat(string name, float value) => _parameters[name] = value;
-    public void SetInteger(string name, int value) => _parameters[name] = value;
-    public object GetParameter(string name) => _parameters.GetValueOrDefault(name);
 
     public void SetTrigger(string name)
     {
@@ -96,7 +82,7 @@ public class Animator : Behaviour
     {
         foreach (var b in _behaviours.ToList())
         {
-            b.OnStateEnter(this, new AnimatorStateInfo(stateName), 0);
+            b.OnStateEnter(this, default, 0);
         }
     }
 }
@@ -115,11 +101,8 @@ public class AudioSource : Behaviour
 
     public AudioClip clip { get; set; }
     public float volume { get; set; } = 1f;
-    public float pitch { get; set; } = 1f;
-    public bool mute { get; set; }
     public bool playOnAwake { get; set; } = true;
     public bool loop { get; set; }
-    public AudioClip lastOneShot { get; private set; }
     public bool isPlaying => _playing && clip != null && (loop || Time.time - _start < clip.length);
 
     public void Play()
@@ -127,9 +110,6 @@ public class AudioSource : Behaviour
         _playing = true;
         _start = Time.time;
     }
-
-    public void Stop() => _playing = false;
-    public void PlayOneShot(AudioClip clip) => lastOneShot = clip;
 
     public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
     {

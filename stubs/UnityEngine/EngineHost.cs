@@ -37,15 +37,12 @@ public static class EngineHost
     public static IEnumerable<GameObject> Roots => _objects.Where(g => g.transform.parent is null && !g._prefab).ToList();
 
     public static void RegisterScene(int buildIndex, string path, Action build) => _scenes[buildIndex] = (path, build);
-    public static void RegisterResource(string path, Object obj) => _resources[path] = obj;
 
     public static GameObject CreatePrefab(string name) => new GameObject(name) { _prefab = true };
 
     public static void SetKey(KeyCode key, bool held) => Input.Set(key, held);
     public static void SetAxis(string name, float value) => Input._axes[name] = value;
     public static Vector3 MousePosition { set => Input.mousePosition = value; }
-
-    public static void NameLayer(int layer, string name) => LayerMask._names[layer] = name;
 
     public static void Build(Action build)
     {
@@ -73,7 +70,6 @@ public static class EngineHost
     {
         Input.NextFrame();
         Time.frameCount++;
-        Time.unscaledDeltaTime = deltaTime;
         Time.time += deltaTime;
         RunStarts();
         for (_fixedTime += deltaTime; _fixedTime >= Time.fixedDeltaTime; _fixedTime -= Time.fixedDeltaTime)
@@ -138,7 +134,7 @@ public static class EngineHost
         SceneManager.ClearHandlers();
         Physics.Reset();
         Input.Reset();
-        Time.time = Time.deltaTime = Time.unscaledDeltaTime = _fixedTime = 0f;
+        Time.time = Time.deltaTime = _fixedTime = 0f;
         Time.frameCount = 0;
         Application.quitRequested = false;
         PlayerPrefs.Load();
@@ -484,8 +480,6 @@ public static class EngineHost
             }
         }
     }
-
-    internal static List<Transform> RootTransforms() => Roots.Select(g => g.transform).ToList();
 
     static void LoadNow(int index)
     {

@@ -27,12 +27,7 @@ public interface IDragHandler { void OnDrag(PointerEventData eventData); }
 
 public enum EventTriggerType
 {
-    PointerEnter = 0,
-    PointerExit = 1,
-    PointerDown = 2,
-    PointerUp = 3,
-    PointerClick = 4,
-    Drag = 5
+    PointerClick = 4
 }
 
 public class EventTrigger : MonoBehaviour

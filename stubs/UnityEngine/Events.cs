@@ -5,7 +5,6 @@ using System.Linq;
 
 namespace UnityEngine.Events;
 
-public delegate void UnityAction();
 public delegate void UnityAction<T0>(T0 arg0);
 public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
@@ -19,20 +18,6 @@ public abstract class UnityEventBase
         var e = (UnityEventBase)MemberwiseClone();
         e._listeners = _listeners.Select(d => d.Target is Object o && map.TryGetValue(o, out var c) ? Delegate.CreateDelegate(d.GetType(), c, d.Method) : d).ToList();
         return e;
-    }
-}
-
-public class UnityEvent : UnityEventBase
-{
-    public void AddListener(UnityAction call) => _listeners.Add(call);
-    public void RemoveListener(UnityAction call) => _listeners.Remove(call);
-
-    public void Invoke()
-    {
-        foreach (UnityAction a in _listeners.ToList())
-        {
-            a();
-        }
     }
 }
 

@@ -106,8 +106,6 @@ public sealed class GameObject : Object
     public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Hierarchy(includeInactive).SelectMany(g => g.Components.OfType<T>()).ToArray();
 
-    public T GetComponentInParent<T>() => (T)(object)GetComponentInParent(typeof(T));
-
     internal Component GetComponentInParent(Type type)
     {
         for (var t = _transform; t != null; t = t.parent)

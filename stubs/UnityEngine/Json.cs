@@ -2,10 +2,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text.Encodings.Web;
 using System.Text.Json;
 
 namespace UnityEngine;
@@ -26,16 +24,6 @@ public static class JsonUtility
         var o = Activator.CreateInstance(typeof(T), true);
         Fill(o, doc.RootElement);
         return (T)o;
-    }
-
-    public static string ToJson(object obj, bool prettyPrint = false)
-    {
-        var stream = new MemoryStream();
-        using (var w = new Utf8JsonWriter(stream, new JsonWriterOptions { Indented = prettyPrint, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
-        {
-            Write(w, obj, obj.GetType());
-        }
-        return System.Text.Encoding.UTF8.GetString(stream.ToArray());
     }
 
     #region fields
@@ -127,56 +115,6 @@ public static class JsonUtility
         var o = current ?? Activator.CreateInstance(t, true);
         Fill(o, e);
         return o;
-    }
-    #endregion
-
-    #region writing
-    static void Write(Utf8JsonWriter w, object v, Type t)
-    {
-        switch (v)
-        {
-            case string s:
-                w.WriteStringValue(s);
-                return;
-            case bool b:
-                w.WriteBooleanValue(b);
-                return;
-            case float f:
-                w.WriteNumberValue(f);
-                return;
-            case double d:
-                w.WriteNumberValue(d);
-                return;
-            case Enum _:
-            case IConvertible _ when t.IsPrimitive:
-                w.WriteNumberValue(Convert.ToInt64(v));
-                return;
-        }
-        if (t == typeof(string))
-        {
-            w.WriteStringValue("");
-            return;
-        }
-        var element = Element(t);
-        if (element != null)
-        {
-            w.WriteStartArray();
-            foreach (var item in (IEnumerable)v ?? new object[0])
-            {
-                Write(w, item, element);
-            }
-            w.WriteEndArray();
-            return;
-        }
-        v ??= Activator.CreateInstance(t, true);
-        (v as ISerializationCallbackReceiver)?.OnBeforeSerialize();
-        w.WriteStartObject();
-        foreach (var f in Fields(v.GetType()))
-        {
-            w.WritePropertyName(f.Name);
-            Write(w, f.GetValue(v), f.FieldType);
-        }
-        w.WriteEndObject();
     }
     #endregion
 }

@@ -11,12 +11,9 @@ public class DownloadHandler
     public string text { get; internal set; }
 }
 
-public class UnityWebRequestAsyncOperation : AsyncOperation
-{
-    public UnityWebRequest webRequest { get; internal set; }
-}
+public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
-public class UnityWebRequest : IDisposable
+public class UnityWebRequest
 {
     static readonly HttpClient _client = new();
     readonly HttpRequestMessage _message;
@@ -26,7 +23,6 @@ public class UnityWebRequest : IDisposable
         _message = new HttpRequestMessage(method, url) { Content = content };
     }
 
-    public string url => _message.RequestUri.ToString();
     public long responseCode { get; private set; }
     public string error { get; private set; }
     public DownloadHandler downloadHandler { get; } = new();
@@ -38,7 +34,7 @@ public class UnityWebRequest : IDisposable
 
     public UnityWebRequestAsyncOperation SendWebRequest()
     {
-        var op = new UnityWebRequestAsyncOperation { webRequest = this };
+        var op = new UnityWebRequestAsyncOperation();
         Task.Run(async () =>
         {
             try
@@ -59,6 +55,4 @@ public class UnityWebRequest : IDisposable
         });
         return op;
     }
-
-    public void Dispose() => _message.Dispose();
 }

@@ -16,8 +16,6 @@ public class Object
     Object Named => this is Component c ? c.gameObject : this;
     public string name { get => Named._name; set => Named._name = value; }
 
-    public int GetInstanceID() => _id;
-
     internal Object CloneAsset()
     {
         var o = (Object)MemberwiseClone();
@@ -160,5 +158,4 @@ public class AsyncOperation : YieldInstruction
     internal volatile bool _done;
 
     public bool isDone => _done;
-    public float progress => _done ? 1f : 0f;
 }

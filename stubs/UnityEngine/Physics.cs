@@ -74,7 +74,6 @@ public class WheelCollider : Collider { }
 [Flags]
 public enum RigidbodyConstraints
 {
-    None = 0,
     FreezeRotationX = 16,
     FreezeRotationY = 32,
     FreezeRotationZ = 64,
@@ -101,9 +100,7 @@ public class Rigidbody : Component
     public Vector3 velocity { get; set; }
     public Vector3 angularVelocity { get; set; }
     public RigidbodyConstraints constraints { get; set; }
-    public Vector3 position { get => transform.position; set => transform.position = value; }
 
-    public void MovePosition(Vector3 p) => position = p;
     public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
     public void AddForce(Vector3 force, ForceMode mode) => velocity += Apply(force, mode, ref _acceleration);
     public void AddTorque(Vector3 torque, ForceMode mode) => angularVelocity += Apply(torque, mode, ref _angularAcceleration);

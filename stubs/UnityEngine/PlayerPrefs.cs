@@ -53,14 +53,6 @@ public static class PlayerPrefs
     public static void SetString(string key, string value) => Set(_store.Strings, key, value);
     public static bool HasKey(string key) => _store.Ints.ContainsKey(key) || _store.Floats.ContainsKey(key) || _store.Strings.ContainsKey(key);
 
-    public static void DeleteKey(string key)
-    {
-        if (Remove(key))
-        {
-            Save();
-        }
-    }
-
     public static void DeleteAll()
     {
         _store = new();

@@ -7,7 +7,6 @@ namespace UnityEngine;
 public static class Time
 {
     public static float deltaTime { get; internal set; }
-    public static float unscaledDeltaTime { get; internal set; }
     public static float time { get; internal set; }
     public static float fixedDeltaTime { get; set; } = 0.02f;
     public static int frameCount { get; internal set; }
@@ -25,17 +24,12 @@ public static class Debug
 
 public enum KeyCode
 {
-    None = 0,
-    Backspace = 8,
-    Tab = 9,
-    Return = 13,
     Escape = 27,
     Space = 32,
-    Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-    A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-    RightShift = 303,
+    Alpha1 = 49, Alpha2, Alpha3, Alpha4,
+    E = 101,
+    R = 114,
     LeftShift = 304,
-    LeftControl = 306,
     Mouse0 = 323,
     Mouse1 = 324
 }
@@ -50,7 +44,6 @@ public static class Input
 
     public static bool GetKey(KeyCode key) => _now.Contains(key);
     public static bool GetKeyDown(KeyCode key) => _now.Contains(key) && !_before.Contains(key);
-    public static bool GetKeyUp(KeyCode key) => !_now.Contains(key) && _before.Contains(key);
     public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
     public static float GetAxis(string axisName) => _axes.TryGetValue(axisName, out var v) ? v : 0f;
 
@@ -75,13 +68,11 @@ public static class Input
 public enum NetworkReachability
 {
     NotReachable,
-    ReachableViaCarrierDataNetwork,
-    ReachableViaLocalAreaNetwork
+    ReachableViaLocalAreaNetwork = 2
 }
 
 public static class Application
 {
-    public static bool isPlaying => true;
     public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
     public static int targetFrameRate { get; set; } = -1;
     public static bool quitRequested { get; internal set; }
@@ -102,8 +93,7 @@ public static class Screen
 public enum CursorLockMode
 {
     None,
-    Locked,
-    Confined
+    Locked
 }
 
 public static class Cursor

@@ -1,12 +1,11 @@
 // Stand-in for Unity's Transform and RectTransform: hierarchy, sibling order, local and world position, rotation and scale.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine;
 
-public class Transform : Component, IEnumerable
+public class Transform : Component
 {
     [NonSerialized] internal Transform _parent;
     [NonSerialized] internal List<Transform> _children = new();
@@ -29,7 +28,6 @@ public class Transform : Component, IEnumerable
     public Transform parent { get => _parent; set => SetParent(value); }
     public Transform root => _parent is null ? this : _parent.root;
     public int childCount => _children.Count;
-    public IEnumerator GetEnumerator() => _children.ToList().GetEnumerator();
     public Transform GetChild(int index) => _children[index];
 
     public void SetParent(Transform p) => SetParent(p, true);
@@ -51,9 +49,6 @@ public class Transform : Component, IEnumerable
         EngineHost.Refresh(gameObject);
     }
 
-    IList<Transform> Siblings => _parent?._children ?? (IList<Transform>)EngineHost.RootTransforms();
-
-    public int GetSiblingIndex() => Siblings.IndexOf(this);
     public void SetAsFirstSibling() => SetSiblingIndex(0);
 
     public void SetSiblingIndex(int index)
@@ -92,7 +87,6 @@ public class Transform : Component, IEnumerable
     public Vector3 localPosition { get => _localPosition; set => _localPosition = value; }
     public Quaternion localRotation { get => _localRotation; set => _localRotation = value; }
     public Vector3 localScale { get => _localScale; set => _localScale = value; }
-    public Vector3 localEulerAngles { get => _localRotation.eulerAngles; set => _localRotation = Quaternion.Euler(value); }
     public Vector3 lossyScale => _parent is null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale);
 
     public Vector3 position
@@ -109,8 +103,6 @@ public class Transform : Component, IEnumerable
 
     public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
     public Vector3 forward => rotation * Vector3.forward;
-    public Vector3 right => rotation * Vector3.right;
-    public Vector3 up => rotation * Vector3.up;
 
     public Vector3 TransformPoint(Vector3 p)
     {
@@ -138,7 +130,6 @@ public class Transform : Component, IEnumerable
 
     public void Translate(Vector3 t) => position += TransformDirection(t);
     public void Rotate(Vector3 euler) => _localRotation = _localRotation * Quaternion.Euler(euler);
-    public void LookAt(Vector3 target) => rotation = Quaternion.LookRotation(target - position);
     #endregion
 }
 

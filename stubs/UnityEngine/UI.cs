@@ -18,14 +18,6 @@ public class Text : Graphic
 public class Image : Graphic
 {
     public Sprite sprite { get; set; }
-    public float fillAmount { get; set; } = 1f;
-}
-
-public class Button : MonoBehaviour
-{
-    public class ButtonClickedEvent : UnityEvent { }
-
-    public ButtonClickedEvent onClick { get; set; } = new();
 }
 
 public class InputField : MonoBehaviour
@@ -84,9 +76,6 @@ public class Dropdown : MonoBehaviour
 {
     public class OptionData
     {
-        public OptionData() { }
-        public OptionData(string text) { this.text = text; }
-
         public string text { get; set; }
     }
 

@@ -35,8 +35,7 @@ public enum ClientState
 
 public enum DisconnectCause
 {
-    DisconnectByServerTimeout,
-    DisconnectByServerLogic
+    DisconnectByServerTimeout
 }
 
 public enum CloudRegionCode
