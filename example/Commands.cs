@@ -25,6 +25,7 @@ public class Commands
         _all = new Dictionary<string, (string, Action<string[]>)>
         {
             ["click"] = ("<object> <Component> <Method> [args...]  call a public method as a button does", Click),
+            ["call"] = ("<Type> <Method> [args...]  call a public static method (AdManager ShowRewardedVideo)", Call),
             ["type"] = ("<object> <text>  set an InputField's text", TypeText),
             ["key"] = ("<KeyCode> [frames]  hold a key that many frames (default 1)", Key),
             ["axis"] = ("<name> <value>  set an input axis until changed", a => EngineHost.SetAxis(a[0], float.Parse(a[1], Inv))),
@@ -107,9 +108,19 @@ public class Commands
     void Click(string[] a)
     {
         var target = FindComponent(Find(a[0]), a[1]);
-        var args = a.Skip(3).ToArray();
-        string problem = "no public method " + a[1] + "." + a[2] + " takes " + args.Length + " argument(s)";
-        foreach (var method in target.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.Name == a[2]))
+        Invoke(target, target.GetType(), a[2], a.Skip(3).ToArray());
+    }
+
+    static void Call(string[] a)
+    {
+        var type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(x => x.GetTypes()).FirstOrDefault(t => t.Name == a[0] || t.FullName == a[0]);
+        Invoke(null, type ?? throw new ArgumentException("no type " + a[0]), a[1], a.Skip(2).ToArray());
+    }
+
+    static void Invoke(object target, Type type, string name, string[] args)
+    {
+        string problem = "no public method " + type.Name + "." + name + " takes " + args.Length + " argument(s)";
+        foreach (var method in type.GetMethods(BindingFlags.Public | (target == null ? BindingFlags.Static : BindingFlags.Instance)).Where(m => m.Name == name))
         {
             var parameters = method.GetParameters();
             if (args.Length > parameters.Length || args.Length < parameters.Count(p => !p.IsOptional))

@@ -51,9 +51,15 @@ public class AppodealManager : Singleton<AppodealManager>, IInterstitialAdListen
     #region Interstitial callbacks
 
     public void onInterstitialLoaded(bool isPrecache) { }
-    public void onInterstitialFailedToLoad() { if (interstitialFailed != null) interstitialFailed(); }
+    public void onInterstitialFailedToLoad()
+    {
+        if (interstitialFailed != null) interstitialFailed();
+    }
     public void onInterstitialShown() { }
-    public void onInterstitialClosed() { if (interstitialClosed != null) interstitialClosed(); }
+    public void onInterstitialClosed()
+    {
+        if (interstitialClosed != null) interstitialClosed();
+    }
     public void onInterstitialClicked() { }
     public void onInterstitialExpired() { }
 
@@ -62,10 +68,19 @@ public class AppodealManager : Singleton<AppodealManager>, IInterstitialAdListen
     #region Rewarded video callbacks
 
     public void onRewardedVideoLoaded(bool precache) { }
-    public void onRewardedVideoFailedToLoad() { if (rewardedFailed != null) rewardedFailed(); }
+    public void onRewardedVideoFailedToLoad()
+    {
+        if (rewardedFailed != null) rewardedFailed();
+    }
     public void onRewardedVideoShown() { }
-    public void onRewardedVideoFinished(double amount, string name) { if (rewardedFinished != null) rewardedFinished(amount); }
-    public void onRewardedVideoClosed(bool finished) { if (rewardedClosed != null) rewardedClosed(); }
+    public void onRewardedVideoFinished(double amount, string name)
+    {
+        if (rewardedFinished != null) rewardedFinished(amount);
+    }
+    public void onRewardedVideoClosed(bool finished)
+    {
+        if (rewardedClosed != null) rewardedClosed();
+    }
     public void onRewardedVideoExpired() { }
     public void onRewardedVideoClicked() { }
 

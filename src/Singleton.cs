@@ -63,9 +63,8 @@ public class PersistentInstance<T> where T : MonoBehaviour
     {
         get
         {
-            // Matches only the exact runtime type T, so subclasses are not found. A destroyed
-            // instance is skipped: kept first in the list, it would hide every later one.
-            return (T)_instances.Find(x => x != null && typeof(T) == x.GetType());
+            // Matches only the exact runtime type T, so subclasses are not found.
+            return (T)_instances.Find(x => typeof(T) == x.GetType());
         }
     }
 }

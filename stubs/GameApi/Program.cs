@@ -42,19 +42,19 @@ public static class GameApiServer
 class GameApi
 {
     // Post-type requests come as GET when the game sends them without parameters.
-    private static readonly string[] s_getPost = { "GET", "POST" };
+    private static readonly string[] _getPost = { "GET", "POST" };
     private readonly JsonNode _config;
     private readonly Dictionary<int, User> _users = new Dictionary<int, User>();
     // GAME_API_USERS, when set, names a file that keeps the users across restarts, as the service's database does.
     private readonly string _usersFile = Environment.GetEnvironmentVariable("GAME_API_USERS");
-    private static readonly JsonSerializerOptions s_fields = new JsonSerializerOptions { IncludeFields = true };
+    private static readonly JsonSerializerOptions _fields = new JsonSerializerOptions { IncludeFields = true };
 
     public GameApi(string configPath)
     {
         _config = JsonNode.Parse(File.ReadAllText(configPath));
         if (File.Exists(_usersFile))
         {
-            _users = JsonSerializer.Deserialize<Dictionary<int, User>>(File.ReadAllText(_usersFile), s_fields);
+            _users = JsonSerializer.Deserialize<Dictionary<int, User>>(File.ReadAllText(_usersFile), _fields);
         }
     }
 
@@ -62,11 +62,11 @@ class GameApi
     {
         app.MapGet("/ping", () => Ok(null));
         app.MapGet("/name/getnew", () => Ok(Pick("first") + Pick("second") + Random.Shared.Next(10, 100)));
-        app.MapMethods("/user/register", s_getPost, Register);
+        app.MapMethods("/user/register", _getPost, Register);
         app.MapGet("/user/my", (HttpRequest r) => Authorized(r, (user, form) => Ok(user)));
-        app.MapMethods("/event/gameend", s_getPost, (HttpRequest r) => Authorized(r, GameEnd));
-        app.MapMethods("/event/takeskin", s_getPost, (HttpRequest r) => Authorized(r, TakeSkin));
-        app.MapMethods("/action", s_getPost, (HttpRequest r) => Authorized(r, Buy));
+        app.MapMethods("/event/gameend", _getPost, (HttpRequest r) => Authorized(r, GameEnd));
+        app.MapMethods("/event/takeskin", _getPost, (HttpRequest r) => Authorized(r, TakeSkin));
+        app.MapMethods("/action", _getPost, (HttpRequest r) => Authorized(r, Buy));
         app.MapGet("/config", (HttpRequest r) => Authorized(r, (user, form) => Ok(new { gameplay = _config["gameplay"], prices = _config["prices"] })));
         foreach (var key in new[] { "gameplay", "prices", "adverts" })
         {
@@ -173,7 +173,7 @@ class GameApi
     {
         if (_usersFile != null)
         {
-            File.WriteAllText(_usersFile, JsonSerializer.Serialize(_users, s_fields));
+            File.WriteAllText(_usersFile, JsonSerializer.Serialize(_users, _fields));
         }
     }
 

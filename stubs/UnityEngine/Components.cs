@@ -71,15 +71,10 @@ public class Animator : Behaviour
 
     public void AddBehaviour(StateMachineBehaviour behaviour) => _behaviours.Add(behaviour);
 
+    // Each trigger leads to the state of its name, whose behaviours hear it entered.
     public void SetTrigger(string name)
     {
         lastTrigger = name;
-        Play(name);
-    }
-
-    // Each trigger leads to the state of its name.
-    public void Play(string stateName)
-    {
         foreach (var b in _behaviours.ToList())
         {
             b.OnStateEnter(this, default, 0);

@@ -38,6 +38,9 @@ public static class EngineHost
 
     public static void RegisterScene(int buildIndex, string path, Action build) => _scenes[buildIndex] = (path, build);
 
+    // An asset that Resources.Load finds under its path.
+    public static void RegisterResource(string path, Object obj) => _resources[path] = obj;
+
     public static GameObject CreatePrefab(string name) => new GameObject(name) { _prefab = true };
 
     public static void SetKey(KeyCode key, bool held) => Input.Set(key, held);
@@ -451,7 +454,7 @@ public static class EngineHost
                 return n;
             case Events.UnityEventBase ev:
                 return ev.Copy(map);
-            case object s when !(s is Delegate) && s.GetType().IsClass && s.GetType().IsSerializable && s.GetType().Assembly != typeof(object).Assembly:
+            case object s when !(s is Delegate) && s.GetType().IsClass && s.GetType().IsDefined(typeof(SerializableAttribute), false) && s.GetType().Assembly != typeof(object).Assembly:
                 var copy = _memberwiseClone.Invoke(s, null);
                 CopyFields(s, copy, typeof(object), map);
                 return copy;

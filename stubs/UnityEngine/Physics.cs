@@ -83,9 +83,7 @@ public enum RigidbodyConstraints
 public enum ForceMode
 {
     Force = 0,
-    Impulse = 1,
-    VelocityChange = 2,
-    Acceleration = 5
+    VelocityChange = 2
 }
 
 public class Rigidbody : Component
@@ -93,10 +91,8 @@ public class Rigidbody : Component
     Vector3 _acceleration, _angularAcceleration;
 
     public float mass { get; set; } = 1f;
-    public float drag { get; set; }
     public bool isKinematic { get; set; }
     public bool useGravity { get; set; } = true;
-    public bool freezeRotation { get; set; }
     public Vector3 velocity { get; set; }
     public Vector3 angularVelocity { get; set; }
     public RigidbodyConstraints constraints { get; set; }
@@ -105,27 +101,26 @@ public class Rigidbody : Component
     public void AddForce(Vector3 force, ForceMode mode) => velocity += Apply(force, mode, ref _acceleration);
     public void AddTorque(Vector3 torque, ForceMode mode) => angularVelocity += Apply(torque, mode, ref _angularAcceleration);
 
-    // Force and Acceleration are summed for the next fixed step; Impulse and VelocityChange change velocity at once.
+    // A force is summed for the next fixed step; a velocity change applies at once.
     Vector3 Apply(Vector3 f, ForceMode mode, ref Vector3 continuous)
     {
-        var perMass = mode == ForceMode.Force || mode == ForceMode.Impulse ? f / mass : f;
-        if (mode == ForceMode.Force || mode == ForceMode.Acceleration)
+        if (mode == ForceMode.Force)
         {
-            continuous += perMass;
+            continuous += f / mass;
             return Vector3.zero;
         }
-        return perMass;
+        return f;
     }
 
     internal void Step(float dt)
     {
         if (!isKinematic)
         {
-            velocity = (velocity + (_acceleration + (useGravity ? Physics.gravity : Vector3.zero)) * dt) * Math.Max(0f, 1f - drag * dt);
+            velocity = (velocity + (_acceleration + (useGravity ? Physics.gravity : Vector3.zero)) * dt);
             // Unity's defaults: at most 7 rad/s, angular drag 0.05.
             angularVelocity = Vector3.ClampMagnitude(angularVelocity + _angularAcceleration * dt, 7f) * Math.Max(0f, 1f - 0.05f * dt);
             transform.position += velocity * dt;
-            var c = freezeRotation ? RigidbodyConstraints.FreezeRotation : constraints;
+            var c = constraints;
             var w = Vector3.Scale(angularVelocity, new Vector3(c.HasFlag(RigidbodyConstraints.FreezeRotationX) ? 0 : 1, c.HasFlag(RigidbodyConstraints.FreezeRotationY) ? 0 : 1, c.HasFlag(RigidbodyConstraints.FreezeRotationZ) ? 0 : 1));
             transform.rotation = Quaternion.AngleAxis(w.magnitude * dt * Mathf.Rad2Deg, w) * transform.rotation;
         }

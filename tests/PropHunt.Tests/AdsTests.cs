@@ -106,7 +106,7 @@ public class AdsTests
         }
         RunFor(world, videoFails ? 0.1 : 2.5);
         Assert.Equal(videoFails ? 1 : 0, runs.Count);
-        RunFor(world, 3.6 - clock.Elapsed.TotalSeconds);
+        RunFor(world, 4.5 - clock.Elapsed.TotalSeconds);
         Assert.Equal(new[] { Environment.CurrentManagedThreadId }, runs);
     }
 

@@ -101,7 +101,7 @@ public class LevelTests
         var rows = world.Obj("Lobby/Players").GetComponentsInChildren<LobbyPlayerUI>();
         Assert.Equal(new[] { PhotonNetwork.player.NickName + PhotonNetwork.player.ID, "Bob" + bob.ID }, rows.Select(r => r.name));
         Assert.Equal(Color.green, rows[0].GetComponentInChildren<Text>().color);
-        Assert.Equal("50", Text(world, rows[0].name + "/Ping"));
+        Assert.Equal("17", Text(world, rows[0].name + "/Ping")); // a frame of 1/60 s
 
         world.Wait(29);
         Assert.True(world.RunUntil(() => settings.roomState == RoomState.inGame), world.Log);

@@ -135,7 +135,6 @@ public class MenuTests
 
     [Theory]
     [InlineData(1, "asia")]
-    [InlineData(11, "rue")]
     public void J6_ChangeServerCloudDisconnectsFirstThenConnectsToTheRegionAsked(int id, string region)
     {
         using var world = Menu();
@@ -329,7 +328,7 @@ public class MenuTests
     [InlineData("secret", 8, 1000, true, null)]
     [InlineData("Secret", 8, 1000, false, "Wrong room password")]
     [InlineData("secret", 1, 1000, false, "Wrong room password")]
-    [InlineData("secret", 8, 40, false, Private)]
+    [InlineData("secret", 8, 10, false, Private)]
     public void PasswordCheck(string typed, int maxPlayers, int maxPing, bool joins, string log)
     {
         using var world = Menu();

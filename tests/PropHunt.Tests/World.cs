@@ -97,6 +97,8 @@ public sealed class World : IDisposable
             PlayerPrefs.DeleteAll();
         }
         AppMetrica.Instance.Reported.Clear();
+        // The same random state for every test: teams, random levels and ad rolls repeat.
+        UnityEngine.Random.InitState(0);
         foreach (var (field, value) in _statics)
         {
             field.SetValue(null, value);

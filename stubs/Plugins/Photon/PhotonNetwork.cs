@@ -175,7 +175,8 @@ public static class PhotonNetwork
 
     #endregion
 
-    public static int GetPing() => 50;
+    // The in-process server answers on the next frame: one frame is the round trip.
+    public static int GetPing() => Mathf.CeilToInt(Time.deltaTime * 1000f);
 
     public static int AllocateViewID() => Math.Max(player.ID, 0) * 1000 + ++_lastViewId;
 
