@@ -245,12 +245,9 @@ public class Commands
     // As PUN instantiates another player's object: the copy's view has that player's ID from its Awake.
     void Avatar(string[] a)
     {
-        var view = UnityEngine.Object.FindObjectOfType<bl_GameManager>().m_propPlayerPrefab.photonView;
-        view.viewID = Player(a[0]).ID * 1000 + 1;
-        var copy = UnityEngine.Object.Instantiate(view);
-        view.viewID = 0;
+        var copy = Scenes.RemotePropPlayer(Player(a[0]));
         copy.name = a[0];
-        PhotonServer.Serialize(copy, a[1]);
+        PhotonServer.Serialize(copy.photonView, a[1]);
     }
 
     void Rpcs(string[] a)

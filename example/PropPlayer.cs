@@ -85,4 +85,14 @@ public static partial class Scenes
         }
         return prefab;
     }
+
+    // Another player's copy of the level's prop player: its view has that player's ID from its Awake, as PUN makes it.
+    public static PropController RemotePropPlayer(PhotonPlayer owner)
+    {
+        var view = Object.FindObjectOfType<bl_GameManager>().m_propPlayerPrefab.photonView;
+        view.viewID = owner.ID * 1000 + 1;
+        var copy = Object.Instantiate(view);
+        view.viewID = 0;
+        return copy.GetComponent<PropController>();
+    }
 }

@@ -48,15 +48,7 @@ public class PropTests
         return World.Find<PropController>();
     }
 
-    // Another player's copy: its view has that player's ID from its Awake, as PUN makes it.
-    static PropController Remote(PhotonPlayer owner)
-    {
-        var view = World.Find<bl_GameManager>().m_propPlayerPrefab.photonView;
-        view.viewID = owner.ID * 1000 + 1;
-        var copy = Object.Instantiate(view);
-        view.viewID = 0;
-        return copy.GetComponent<PropController>();
-    }
+    static PropController Remote(PhotonPlayer owner) => Scenes.RemotePropPlayer(owner);
 
     // The first prop of a rarity list; list 0's stands before the Delta spawn.
     static Prop LevelProp(int list) => (list == 0 ? World.Find<SceneProps>().m_0props : World.Find<SceneProps>().m_1props)[0];
