@@ -13,10 +13,7 @@ public class HunterTests
     // with Bob, seed 1's team shuffle makes it the prop.
     public static GameObject Spawn(World world, bool hunter)
     {
-        world.LoadMenu();
-        Assert.True(world.RunUntil(() => Globals.gameConfig != null && Globals.advertsConfig != null));
-        world.Click("Lobby", "MainMenu", "AutoMatch");
-        Assert.True(world.RunUntil(() => World.Find<bl_GameManager>() != null), world.Log);
+        world.EnterLevel();
         if (!hunter)
         {
             PhotonServer.AddRemotePlayer("Bob");

@@ -13,11 +13,7 @@ public class LevelTests
     // An auto-matched room's level, still in its lobby, with these remote players in the room.
     static bl_RoomSettings EnterLevel(World world, params string[] remotes)
     {
-        world.LoadMenu();
-        Assert.True(world.RunUntil(() => Globals.gameConfig != null && Globals.advertsConfig != null));
-        world.Click("Lobby", "MainMenu", "AutoMatch");
-        Assert.True(world.RunUntil(() => World.Find<bl_RoomSettings>() != null), world.Log);
-        world.Tick();
+        world.EnterLevel();
         foreach (var nick in remotes)
         {
             PhotonServer.AddRemotePlayer(nick);

@@ -21,11 +21,7 @@ public class PropTests
     // An auto-matched room's level in its lobby, Bob in the room.
     static PhotonPlayer EnterLevel(World world)
     {
-        world.LoadMenu();
-        Assert.True(world.RunUntil(() => Globals.gameConfig != null && Globals.priceConfig != null && Globals.advertsConfig != null));
-        world.Click("Lobby", "MainMenu", "AutoMatch");
-        Assert.True(world.RunUntil(() => World.Find<bl_RoomSettings>() != null), world.Log);
-        world.Tick();
+        world.EnterLevel();
         return PhotonServer.AddRemotePlayer("Bob");
     }
 

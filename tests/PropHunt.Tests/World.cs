@@ -8,6 +8,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using PropHunt;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
@@ -146,6 +147,16 @@ public sealed class World : IDisposable
         SceneManager.LoadScene(UnityConstants.Scenes.MainMenu);
         Tick();
         Assert.True(RunUntil(() => Shown("Canvas/MainMenu") && PhotonNetwork.connectionStateDetailed == ClientState.JoinedLobby), "no main menu:\n" + Log);
+    }
+
+    // Auto match from the menu once its configs are in: the room's level, still in its lobby.
+    public void EnterLevel()
+    {
+        LoadMenu();
+        Assert.True(RunUntil(() => Globals.gameConfig != null && Globals.priceConfig != null && Globals.advertsConfig != null));
+        Click("Lobby", "MainMenu", "AutoMatch");
+        Assert.True(RunUntil(() => Find<bl_RoomSettings>() != null), Log);
+        Tick();
     }
 
     public static bool Shown(string path) => Commands.Find(path).activeInHierarchy;
