@@ -15,13 +15,10 @@ public interface IPunObservable
 
 public enum PhotonTargets
 {
-    All,
-    Others,
-    MasterClient,
-    AllBuffered,
-    OthersBuffered,
-    AllViaServer,
-    AllBufferedViaServer
+    All = 0,
+    Others = 1,
+    AllBuffered = 3,
+    AllViaServer = 5
 }
 
 public enum ClientState

@@ -28,14 +28,12 @@ public class PhotonView : Photon.MonoBehaviour
 
     public void RPC(string methodName, PhotonTargets target, params object[] parameters)
     {
-        bool toMaster = target == PhotonTargets.MasterClient;
-        bool toSelf = toMaster ? PhotonNetwork.isMasterClient : target != PhotonTargets.Others && target != PhotonTargets.OthersBuffered;
-        bool toOthers = toMaster ? PhotonNetwork.room != null && !PhotonNetwork.isMasterClient : PhotonNetwork.playerList.Length > 1;
-        if (toOthers)
+        bool toSelf = target != PhotonTargets.Others;
+        if (PhotonNetwork.playerList.Length > 1)
         {
             PhotonServer.SentRpcs.Add(new SentRpc { ViewID = viewID, Method = methodName, Target = target, Args = parameters });
         }
-        if (toSelf && (target == PhotonTargets.AllViaServer || target == PhotonTargets.AllBufferedViaServer))
+        if (toSelf && target == PhotonTargets.AllViaServer)
         {
             PhotonServer.Post(() =>
             {
