@@ -30,10 +30,10 @@ public class bl_RoomSettings : bl_MonoBehaviour, RoomLobby.IDelegate
     private GameModeBase _gameMode = null;
     private RoomLobby _gameLobby = null;
     /// <summary>
-    /// The round state starts as inGame, and GetRoomInfo applies the room's stored state only when
+    /// The round state starts as lobby, and GetRoomInfo applies the room's stored state only when
     /// it differs from this value.
     /// </summary>
-    private RoomState _roomState = RoomState.inGame;
+    private RoomState _roomState = RoomState.lobby;
 
     public RoomState roomState => _roomState;
 

@@ -259,6 +259,30 @@ public class LevelTests
         Assert.Equal(restart, World.Find<bl_RoomSettings>() != settings);
     }
 
+    // A player who auto-matches into a room whose round already runs gets the mode and the round clock.
+    [Fact]
+    public void ALatePlayersLevelSetsUpTheRunningRound()
+    {
+        using var world = new World();
+        world.LoadMenu();
+        Assert.True(world.RunUntil(() => Globals.gameConfig != null && Globals.advertsConfig != null));
+        new Commands().Run("room Alpha 6 State=inGame");
+        world.Click("Lobby", "MainMenu", "AutoMatch");
+        Assert.True(world.RunUntil(() => World.Find<bl_RoomSettings>() != null), world.Log);
+        world.Tick();
+        var settings = World.Find<bl_RoomSettings>();
+        Assert.Equal("Alpha", PhotonNetwork.room.Name);
+        Assert.NotNull(settings.GetComponent<GM_PropHunt>());
+        var time = Text(world, "GameUI/RoundTime");
+        world.Wait(1.1f);
+        Assert.NotEqual(time, Text(world, "GameUI/RoundTime"));
+
+        int at = world.Log.Length;
+        Props(PhotonServer.AddRemotePlayer("Bob"), "Deaths", 1);
+        world.Tick(2);
+        Assert.DoesNotContain("Exception", world.Log.Substring(at));
+    }
+
     [Theory]
     [InlineData(RoundStyle.OneMacht, 1, "menu", 1)]
     [InlineData(RoundStyle.Rounds, 1, "same", 1)]
