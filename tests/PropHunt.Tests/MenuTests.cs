@@ -27,12 +27,12 @@ public class MenuTests
     static EventAdverts Ad(string name) => Globals.advertsConfig.eventConfigs.First(e => e.eventName == name);
 
     // A room made by another client as its menu makes one: RoomProps(random) with the game's start time.
-    static void AddRoom(string name, int maxPlayers, params (string key, object value)[] props)
+    static RoomInfo AddRoom(string name, int maxPlayers, params (string key, object value)[] props)
     {
         var all = Ui.RoomProps(RoomCreateMode.random);
         all["GameStart"] = (float)PhotonNetwork.time;
         props.ToList().ForEach(p => all[p.key] = p.value);
-        PhotonServer.AddRoom(name, all, maxPlayers);
+        return PhotonServer.AddRoom(name, all, maxPlayers);
     }
 
     static void Escape(World world)
@@ -332,10 +332,11 @@ public class MenuTests
     public void PasswordCheck(string typed, int maxPlayers, int maxPing, bool joins, string log)
     {
         using var world = Menu();
-        AddRoom("Locked", maxPlayers, ("RoomPassword", "secret"), ("MaxPing", maxPing));
+        // The room itself, not its listing: a full room is left out of the list (it can fill after the list showed it).
+        var room = AddRoom("Locked", maxPlayers, ("RoomPassword", "secret"), ("MaxPing", maxPing));
         world.Tick(2);
         var lobby = World.Find<MainMenu>();
-        lobby.CheckRoomPassword(PhotonNetwork.GetRoomList().Single());
+        lobby.CheckRoomPassword(room);
         lobby.OnEnterPassword(typed);
         world.Tick(3);
         Assert.Equal(joins, PhotonNetwork.room != null);

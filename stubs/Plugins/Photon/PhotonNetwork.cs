@@ -92,7 +92,7 @@ public static class PhotonNetwork
     public static RoomInfo[] GetRoomList()
     {
         return connectionStateDetailed == ClientState.JoinedLobby
-            ? PhotonServer.Rooms.Where(r => r.IsVisible).Select(r => r.Listing()).ToArray()
+            ? PhotonServer.Rooms.Where(r => r.IsVisible && r.IsOpen && (r.MaxPlayers == 0 || r.PlayerCount < r.MaxPlayers)).Select(r => r.Listing()).ToArray()
             : new RoomInfo[0];
     }
 
