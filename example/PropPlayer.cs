@@ -93,6 +93,11 @@ public static partial class Scenes
         view.viewID = owner.ID * 1000 + 1;
         var copy = Object.Instantiate(view);
         view.viewID = 0;
+        // The controls, the camera rig and the HUD are the owner's; the copy follows its stream and RPCs.
+        copy.GetComponent<RigidbodyCharController>().enabled = false;
+        copy.GetComponent<TakeSkinUI>().enabled = false;
+        copy.transform.Find("Camera").gameObject.SetActive(false);
+        copy.transform.Find("HUD").gameObject.SetActive(false);
         return copy.GetComponent<PropController>();
     }
 }
