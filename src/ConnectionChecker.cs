@@ -56,7 +56,7 @@ public class ConnectionChecker : Singleton<ConnectionChecker>
                 ApiManager.SendRequest<GameConfigServer>(Request.gameConfig).Then(x =>
                 {
                     res.Resolve(x);
-                });
+                }).Catch(e => res.Reject(e));
                 return res;
             }) { m_error = ConnectionError.api },
             new PropertyWatcher<PriceConfig>(() => Globals.priceConfig != null, c => Globals.priceConfig = c, () =>
@@ -66,7 +66,7 @@ public class ConnectionChecker : Singleton<ConnectionChecker>
                 {
                     var pConfig = new PriceConfig { products = x };
                     res.Resolve(pConfig);
-                });
+                }).Catch(e => res.Reject(e));
                 return res;
             }) { m_error = ConnectionError.api },
             new PropertyWatcher<AdvertConfig>(() => Globals.advertsConfig != null, c => Globals.advertsConfig = c, () =>
@@ -76,7 +76,7 @@ public class ConnectionChecker : Singleton<ConnectionChecker>
                 {
                     var pConfig = new AdvertConfig { eventConfigs = x };
                     res.Resolve(pConfig);
-                });
+                }).Catch(e => res.Reject(e));
                 return res;
             }) { m_error = ConnectionError.api },
             new PropertyWatcher<PlayerInfo>(() => PlayerInfo.Instance != null, pi => PlayerInfo.Instance = pi, () =>
@@ -85,7 +85,7 @@ public class ConnectionChecker : Singleton<ConnectionChecker>
                 ApiManager.SendRequest<PlayerInfo>(Request.profile).Then(x =>
                 {
                     res.Resolve(x);
-                });
+                }).Catch(e => res.Reject(e));
 
                 return res;
             }) { m_error = ConnectionError.api },

@@ -113,6 +113,37 @@ public class WatchdogTests
         }
     }
 
+    // Each fetch the service fails once (it is down) is sent again on a later tick.
+    [Fact]
+    public void AFailedFetchIsSentAgainOnceTheServiceIsBack()
+    {
+        using var world = new World();
+        SignInBeforeFirstPing(world);
+        Assert.True(world.RunUntil(() => Pings(world) == 1, 2));
+        world.Tick();
+        PlayerInfo.Instance = null;
+        foreach (var (path, fetched) in new (string, System.Func<bool>)[]
+        {
+            ("/config/gameplay", () => Globals.gameConfig != null),
+            ("/config/prices", () => Globals.priceConfig != null),
+            ("/config/adverts", () => Globals.advertsConfig != null),
+            ("/user/my", () => PlayerInfo.Instance != null),
+        })
+        {
+            World.StopApi();
+            try
+            {
+                Assert.True(world.RunUntil(() => Requests(world).Contains(path), 2), path);
+                World.Settle();
+            }
+            finally
+            {
+                World.StartApi();
+            }
+            Assert.True(world.RunUntil(fetched, 3), path);
+        }
+    }
+
     [Fact]
     public void APingUnderWayIsNotSentAgainUntilItSettles()
     {
