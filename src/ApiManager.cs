@@ -80,7 +80,7 @@ public class ApiManager : MonoBehaviour
                     // Example: {a:1, b:2} becomes ?a=1&b=2 appended to the url.
                     string pStr = "?";
                     foreach (var p in parameters)
-                        pStr += p.Key + "=" + p.Value + "&";
+                        pStr += p.Key + "=" + Uri.EscapeDataString(p.Value) + "&";
                     pStr = pStr.TrimEnd('&');
                     url += pStr;
 
@@ -125,8 +125,17 @@ public class ApiManager : MonoBehaviour
         }
 
         // The body is parsed whatever the HTTP code, so the JSON status field alone decides
-        // success.
-        var response = JsonUtility.FromJson<ApiResponse<T>>(rq.downloadHandler.text);
+        // success. A body that is not JSON, such as an error page, rejects.
+        ApiResponse<T> response;
+        try
+        {
+            response = JsonUtility.FromJson<ApiResponse<T>>(rq.downloadHandler.text);
+        }
+        catch (Exception e)
+        {
+            pr.Reject(e);
+            yield break;
+        }
         if (response.Status == ResponseStatus.success)
         {
             Debug.Log("request succeeded");

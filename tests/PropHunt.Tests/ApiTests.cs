@@ -2,6 +2,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Text;
 using PropHunt;
 using UnityEngine;
 using Xunit;
@@ -38,8 +40,8 @@ public class ApiTests
 
         // Authorized requests carry uid and the bearer token from the saved credentials; a GET query goes on the url.
         UserCredentials.Save(user.uid, user.token);
-        var (profile, _) = Send<PlayerInfo>(world, Request.profile, new Dictionary<string, string> { ["a"] = "1", ["b"] = "2" });
-        Assert.Contains("url: " + World.ApiUrl + "/user/my?a=1&b=2\n", world.Log);
+        var (profile, _) = Send<PlayerInfo>(world, Request.profile, new Dictionary<string, string> { ["a"] = "1", ["b"] = "x y&c=3" });
+        Assert.Contains("url: " + World.ApiUrl + "/user/my?a=1&b=x%20y%26c%3D3\n", world.Log);
         Assert.Equal((user.uid, "Tester", user.money), (profile.uid, profile.username, profile.money));
         var (config, _) = Send<GameConfigServer>(world, Request.gameConfig);
         Assert.Equal(300, config.matchTime);
@@ -48,6 +50,32 @@ public class ApiTests
         // request the service does not serve, both reject with the service's message.
         Assert.Equal("name is required", Send<PlayerInfo>(world, Request.register).error.Message);
         Assert.Equal("unknown request", Send<string>(world, Request.login, new Dictionary<string, string> { ["x"] = "1" }).error.Message);
+    }
+
+    // Something else on the service's address answers with an error page.
+    [Fact]
+    public void AReplyThatIsNotJsonRejects()
+    {
+        using var world = new World();
+        World.StopApi();
+        var page = new HttpListener();
+        page.Prefixes.Add(World.ApiUrl + "/");
+        page.Start();
+        try
+        {
+            page.GetContextAsync().ContinueWith(t =>
+            {
+                t.Result.Response.StatusCode = 502;
+                t.Result.Response.OutputStream.Write(Encoding.UTF8.GetBytes("<html>Bad Gateway</html>"));
+                t.Result.Response.Close();
+            });
+            Assert.NotNull(Send<object>(world, Request.ping).error);
+        }
+        finally
+        {
+            page.Close();
+            World.StartApi();
+        }
     }
 
     [Theory]
