@@ -75,7 +75,7 @@ public class PropController : bl_MonoBehaviour {
                                     PlayerInfo.Instance.money += value;                            
                                 })
                                 .Catch(x => {
-                                    PlayerInfo.Instance.money = 0;
+                                    // A failed request leaves the money as it was.
                                 });
                         }
                         else

@@ -186,6 +186,7 @@ public class PropTests
             new GameObject("Shade", typeof(BoxCollider), typeof(MeshRenderer)).transform.SetParent(lamp.transform);
             Scenes.Add<BoxCollider>("Sensor", lamp.transform).isTrigger = true;
             Scenes.Obj("Socket", lamp.transform);
+            Scenes.Add<MeshRenderer>("Glass", lamp.transform);
             Scenes.Add<SphereCollider>("Foot", Scenes.Obj("Base", lamp.transform).transform);
         });
         var model = prop.GetModel(remote);
@@ -193,8 +194,7 @@ public class PropTests
         Assert.Equal("prop model", model.name);
         var copy = model.transform.GetChild(0);
         Assert.Equal((remote ? "Transform Rigidbody" : "Transform") + " BoxCollider MeshRenderer MeshFilter", string.Join(" ", copy.GetComponents<Component>().Select(c => c.GetType().Name)));
-        Assert.Equal(2, copy.childCount);
-        Assert.Equal("Base", copy.GetChild(1).name);
+        Assert.Equal("Shade Glass Base", string.Join(" ", Enumerable.Range(0, copy.childCount).Select(i => copy.GetChild(i).name)));
         Assert.Equal(remote ? 0 : 2, copy.gameObject.layer);
     }
 
@@ -231,13 +231,13 @@ public class PropTests
         Assert.NotNull(remote.GetComponent<ShapeLockEffect>());
     }
 
-    // Short money: nothing taken (E: red highlight, message). Refused (price over the server's money, unknown bonus id): money 0.
+    // Short money: nothing taken (E: red highlight, message). Refused (price over the server's money, unknown bonus id): money kept.
     [Theory]
     [InlineData(false, false)]
     [InlineData(true, false)]
     [InlineData(false, true)]
     [InlineData(true, true)]
-    public void ShortMoneyRefusesAtOnceAndARefusedRequestZeroesTheMoney(bool refused, bool bonus)
+    public void ShortMoneyRefusesAtOnceAndARefusedRequestKeepsTheMoney(bool refused, bool bonus)
     {
         using var world = new World();
         var player = Spawn(world);
@@ -245,10 +245,11 @@ public class PropTests
         var slot = player.GetComponent<BonusManager>().PlayerEquip[0];
         slot.bonusId = refused ? 99 : slot.bonusId;
         Front().m_propSkinCost = refused ? 10000 : Front().m_propSkinCost;
-        PlayerInfo.Instance.money = (bonus ? slot.bonusCost : Front().m_propSkinCost) - (refused ? 0 : 1);
+        int money = PlayerInfo.Instance.money = (bonus ? slot.bonusCost : Front().m_propSkinCost) - (refused ? 0 : 1);
         world.Tick();
         Press(world, bonus ? KeyCode.Alpha1 : KeyCode.E);
-        Assert.Equal(refused, world.RunUntil(() => PlayerInfo.Instance.money == 0, 2));
+        world.Tick(3);
+        Assert.Equal(money, PlayerInfo.Instance.money);
         Assert.Equal(refused, body != Body(player));
         Assert.Equal(refused && bonus, PhotonServer.SentRpcs.Any(r => r.Method == "_ApplyBonus"));
         Assert.Equal(refused && bonus, AppMetrica.Instance.Reported.Any(e => e.Key == "use_bonus" && (string)e.Value["99"] == "no_money"));

@@ -59,7 +59,6 @@
                    })
                   .Catch(e =>
                    {
-                       PlayerInfo.Instance.money = 0;
                        Metrica.BonusUse(bonusId, success: false);
                    });
           }
