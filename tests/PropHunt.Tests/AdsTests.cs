@@ -110,6 +110,33 @@ public class AdsTests
         Assert.Equal(new[] { Environment.CurrentManagedThreadId }, runs);
     }
 
+    // The SDK's close comes, then the 3 s timer fires before a frame has run the close's dispatched call.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void AnAdClosingJustBeforeTheTimerFiresRunsTheActionOnce(bool video)
+    {
+        using var world = new World();
+        Config(("settings", 1, 0, 0, 0), ("shop", 0, 1, 0, 0));
+        var ads = Singleton<AppodealManager>.Instance;
+        Appodeal.setInterstitialCallbacks(null);
+        Appodeal.setRewardedVideoCallbacks(null);
+        int runs = 0;
+        if (video)
+        {
+            AdManager.ShopEnter(() => runs++);
+            ads.onRewardedVideoClosed(false);
+        }
+        else
+        {
+            AdManager.SettingsEnter(() => runs++);
+            ads.onInterstitialClosed();
+        }
+        System.Threading.Thread.Sleep(3300);
+        world.Tick(2);
+        Assert.Equal(1, runs);
+    }
+
     [Fact]
     public void J11_EachMetricaCallReachesAppMetricaAsTheMethodBuildsIt()
     {

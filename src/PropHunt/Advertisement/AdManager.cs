@@ -18,6 +18,16 @@ namespace PropHunt.Advertisement
         private static void _OnEvent(string eventName, Action afterAction)
         {
             var config = Globals.advertsConfig;
+            // Until the connection checker has fetched the config (the first start's launch
+            // event comes before it), no ad is shown and the action runs at once.
+            if (config == null)
+            {
+                if (afterAction != null)
+                {
+                    afterAction();
+                }
+                return;
+            }
             // The config must hold a record for every event name used below, because First()
             // throws when none matches.
             var record = config.eventConfigs.Where(x => x.eventName == eventName).First();
@@ -70,8 +80,11 @@ namespace PropHunt.Advertisement
         {
             // Declared before assignment so the lambda can unsubscribe itself.
             Action cb = null;
+            // The first of the close, the fail and the timer takes the call; a later one skips it.
+            int called = 0;
             cb = () => 
             {
+                if (Interlocked.Exchange(ref called, 1) == 1) return;
                 // Timer callbacks run on a thread-pool thread, so unsubscribing and afterAction
                 // are handed to Dispatcher.
                 Dispatcher.InvokeAsync(() => 
@@ -103,8 +116,10 @@ namespace PropHunt.Advertisement
         private static void _AddRewarderCallback(Action afterAction) 
         {
             Action cb = null;
+            int called = 0;
             cb = () => 
             {
+                if (Interlocked.Exchange(ref called, 1) == 1) return;
                 Dispatcher.InvokeAsync(() => 
                 {
                     Singleton<AppodealManager>.Instance.rewardedClosed -= cb;
