@@ -41,9 +41,9 @@ public class Timer: bl_MonoBehaviour, IPunObservable {
         { 
             m_currentTime = elapsedTime;
         }
-        else if (elapsedTime <= 0.001)
+        else if (elapsedTime <= 0.001 && !_ended)
         {
-            // end current round
+            // end current round, once: the timer still counts as running until stopped
             FinishRound();
         }
     }

@@ -85,6 +85,8 @@ public class LevelTests
     {
         using var world = new World();
         var settings = EnterLevel(world);
+        int ends = 0;
+        World.Find<Timer>().ended += () => ends++;
         world.Wait(1.1f);
         Assert.Equal("waiting for players: 1", Text(world, "Lobby/Status"));
         Assert.Equal(PhotonNetwork.room.Name.ToUpper(), Text(world, "Lobby/RoomName"));
@@ -111,6 +113,7 @@ public class LevelTests
         Assert.True(settings.GetComponent<bl_RoundTime>().enabled);
         world.Wait(1.1f);
         Assert.Contains(Text(world, "Lobby/Teams"), new[] { "1 VS 0", "0 VS 1" });
+        Assert.Equal(1, ends);
     }
 
     [Fact]
