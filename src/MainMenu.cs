@@ -119,7 +119,8 @@ public class MainMenu : bl_PhotonHelper
             {
                 register = ApiManager.SendRequest<PlayerInfo>(Request.profile);
             }
-            register.Then((res) => { OnEnterName(res.username); });
+            register.Then((res) => { OnEnterName(res.username); })
+                .Catch(e => _interface.ShowConnectionErrorMessage(ConnectionError.api));
         }
         else GoToMainMenu();
     }
@@ -202,6 +203,13 @@ public class MainMenu : bl_PhotonHelper
         base.OnPhotonRandomJoinFailed(codeAndMsg);
         Debug.Log("Don't found any available room, create one automatically!");
         CreateRandomRoom();
+    }
+
+    public override void OnPhotonJoinRoomFailed(object[] codeAndMsg)
+    {
+        base.OnPhotonJoinRoomFailed(codeAndMsg);
+        // The room filled or closed after the list showed it: auto match can be tried again.
+        isSeekingMatch = false;
     }
 
     public virtual void CreateRoom()

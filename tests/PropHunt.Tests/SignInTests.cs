@@ -1,4 +1,5 @@
-// J1: the first start of the game gets a name and registers; a second start signs in by profile.
+// J1: the first start of the game gets a name and registers; a second start signs in by profile; a refused sign-in says so.
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -18,6 +19,8 @@ public class SignInTests
         Assert.True(PhotonNetwork.connected);
         Assert.Equal(name, world.Obj("MainMenu/Player").GetComponent<Text>().text);
         Assert.Contains("/user/register", world.Log);
+        // The launch event went through before the advert config came.
+        Assert.False(bl_PhotonGame.Instance.justLaunched);
 
         int at = world.Log.Length;
         world.Reset(keepPrefs: true);
@@ -31,5 +34,16 @@ public class SignInTests
         Assert.Equal(name, PhotonNetwork.playerName);
         Assert.True(PhotonNetwork.connected);
         Assert.Equal(name, world.Obj("MainMenu/Player").GetComponent<Text>().text);
+    }
+
+    // Saved credentials the service does not know: the sign-in is refused and the menu says so at once.
+    [Fact]
+    public void ARefusedSignInShowsTheServiceError()
+    {
+        using var world = new World();
+        UserCredentials.Save(999999, "stale");
+        SceneManager.LoadScene(UnityConstants.Scenes.MainMenu);
+        world.Tick();
+        Assert.True(world.RunUntil(() => World.Shown("ConnectionErrors/ApiError"), 1), world.Log);
     }
 }

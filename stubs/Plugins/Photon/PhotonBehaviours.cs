@@ -19,6 +19,7 @@ namespace Photon
         public virtual void OnReceivedRoomListUpdate() { }
         public virtual void OnJoinedRoom() { }
         public virtual void OnPhotonRandomJoinFailed(object[] codeAndMsg) { }
+        public virtual void OnPhotonJoinRoomFailed(object[] codeAndMsg) { }
         public virtual void OnPhotonPlayerDisconnected(PhotonPlayer otherPlayer) { }
         public virtual void OnPhotonPlayerPropertiesChanged(object[] playerAndUpdatedProps) { }
         public virtual void OnOwnershipTransfered(object[] viewAndPlayers) { }
