@@ -31,6 +31,7 @@ public class LobbyPlayerUI : bl_PhotonHelper
         // duplicate check and a second row gets added every second.
         gameObject.name = player.NickName + player.ID;
         _interface = uir;
+        isInitialized = true;
 
         // The prefab's text colour is captured before _Update first changes it, so it can be
         // restored for other players who are ready.

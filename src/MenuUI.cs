@@ -114,9 +114,9 @@ public class MenuUI : MonoBehaviour
     }
 
     /// <summary>
-    /// Escape is polled here, so the back action depends on how often the physics step runs.
+    /// Escape is polled here, once a frame.
     /// </summary>
-    void FixedUpdate()
+    void Update()
     {
         if (PhotonNetwork.connected)
         {

@@ -42,11 +42,12 @@ internal static class RoomProperties
 
     public static int AddScore(this Room room, Team team, int value)
     {
-        // Other teams are ignored. The new total comes from this client's cached score, so a
-        // cached 7 plus value 3 sends 10.
+        // Other teams are ignored and give 0. The new total comes from this client's cached
+        // score, so a cached 7 plus value 3 sends and returns 10.
+        int score = 0;
         if (team == Team.Delta || team == Team.Recon)
         {        
-            int score = room.GetScore(team);
+            score = room.GetScore(team);
             score += value;
 
             Hashtable ht = new Hashtable();
@@ -54,7 +55,7 @@ internal static class RoomProperties
             PhotonNetwork.room.SetCustomProperties(ht);
         }
 
-        return 0;
+        return score;
     }
 
     public static void ResetScores(this Room room)

@@ -115,7 +115,7 @@ public class bl_RoomSettings : bl_MonoBehaviour, RoomLobby.IDelegate
         {
             Team_1_Score = RoomProperties.GetScore( PhotonNetwork.room, Team.Delta );
         }
-        else if ( propertiesThatChanged.ContainsKey( "Team2Score" ) )
+        if ( propertiesThatChanged.ContainsKey( "Team2Score" ) )
         {
             Team_2_Score = RoomProperties.GetScore( PhotonNetwork.room, Team.Recon );
         }

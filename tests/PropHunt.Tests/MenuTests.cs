@@ -37,9 +37,9 @@ public class MenuTests
 
     static void Escape(World world)
     {
+        // MenuUI reads Escape once a frame.
         EngineHost.SetKey(KeyCode.Escape, true);
-        // MenuUI reads Escape in FixedUpdate: a frame long enough for a fixed step.
-        EngineHost.Tick(Time.fixedDeltaTime);
+        world.Tick();
         EngineHost.SetKey(KeyCode.Escape, false);
         world.Tick();
     }
