@@ -71,7 +71,7 @@ public class Prop : bl_MonoBehaviour
             Collider collider = tr.GetComponent<Collider>();
             bool hasCollider = collider != null && collider.isTrigger == false;
             bool hasChildren = tr.childCount > 0;
-            if (!hasCollider && !hasChildren)
+            if (!hasRenderer && !hasCollider && !hasChildren)
             {
                 Destroy(tr.gameObject);
                 return;
