@@ -56,7 +56,7 @@ public static partial class Scenes
             p.m_propRarity = i;
             lists[i].Add(p);
         }
-        // The manual highlight hooks on the rarest prop, for a button (J21).
+        // The manual highlight hooks on the rarest prop, for a button.
         Set(Add<HighlightManualTest>("HighlightTest"), ("_go", lists[4][0].gameObject), ("_color", Color.cyan));
 
         var ui = Obj("GameUI").AddComponent<GameUI>();

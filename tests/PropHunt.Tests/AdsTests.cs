@@ -1,4 +1,4 @@
-// J10, J11: AdManager through AppodealManager and the ad stand-in, Metrica through AppMetrica; then the ad rules.
+// Ads and analytics: AdManager through AppodealManager and the ad stand-in, Metrica through AppMetrica; then the ad rules.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -29,7 +29,7 @@ public class AdsTests
     }
 
     [Fact]
-    public void J10_AnAdRunsTheActionOnceOnTheMainThreadWhenItClosesAndTheVideoHandsItsReward()
+    public void AnAdRunsTheActionOnceOnTheMainThreadWhenItClosesAndTheVideoHandsItsReward()
     {
         using var world = new World();
         Config(("settings", 1, 0, 0, 0), ("app_launch_first", 1, 0, 0, 0), ("app_launch", 0, 1, 0, 0));
@@ -138,7 +138,7 @@ public class AdsTests
     }
 
     [Fact]
-    public void J11_EachMetricaCallReachesAppMetricaAsTheMethodBuildsIt()
+    public void EachMetricaCallReachesAppMetricaAsTheMethodBuildsIt()
     {
         using var world = new World();
         Metrica.BonusUse(3, true);

@@ -1,4 +1,4 @@
-// J20: ApiManager's requests reach the web stand-in as it builds them; the rules of the replies it reads.
+// ApiManager's requests reach the web stand-in as it builds them; the rules of the replies it reads.
 using System;
 using System.Collections.Generic;
 using System.Linq;

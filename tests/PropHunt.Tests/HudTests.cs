@@ -1,4 +1,4 @@
-// J19 HUD and J21 shared helpers: the hunter's HUD and the level's feeds in the host's level scene, and the helpers' rules.
+// The HUD and the shared helpers: the hunter's HUD and the level's feeds in the host's level scene, and the helpers' rules.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -10,7 +10,7 @@ public class HudTests
     static string Text(World world, string path) => world.Obj(path).GetComponent<Text>().text;
 
     [Fact]
-    public void J19_TheHudFollowsItsSourcesTheFeedsAgeAndAKillReachesTheKillFeedAndKillcam()
+    public void TheHudFollowsItsSourcesTheFeedsAgeAndAKillReachesTheKillFeedAndKillcam()
     {
         using var world = new World();
         var hunter = HunterTests.Spawn(world, true);

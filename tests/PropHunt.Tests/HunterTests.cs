@@ -1,4 +1,4 @@
-// J17 hunter guns, J18 movement and cameras: the hunter and the prop player in the host's level scene, and the rules they rest on.
+// Hunter guns, movement and cameras: the hunter and the prop player in the host's level scene, and the rules they rest on.
 using System.Linq;
 using PropHunt;
 using PropHunt.Bonuses.Effects;
@@ -36,7 +36,7 @@ public class HunterTests
     static string[] Icons(WeaponsUI ui) => ui.GetComponentsInChildren<FP_Button>().Select(b => b.m_icon.sprite.name).ToArray();
 
     [Fact]
-    public void J17_AShotAtAPropFlashesDropsACasingSoundsHurtsTheShooterAndLeavesADecalThenAButtonSwitchesGuns()
+    public void AShotAtAPropFlashesDropsACasingSoundsHurtsTheShooterAndLeavesADecalThenAButtonSwitchesGuns()
     {
         using var world = new World();
         var hunter = Spawn(world, true);
@@ -71,7 +71,7 @@ public class HunterTests
     }
 
     [Fact]
-    public void J18_ThePropFollowsTheCameraMovesByKeysAndJoystickStopsUnderAnEffectAndTheSpectatorCyclesWithWrap()
+    public void ThePropFollowsTheCameraMovesByKeysAndJoystickStopsUnderAnEffectAndTheSpectatorCyclesWithWrap()
     {
         using var world = new World();
         var prop = Spawn(world, false);
@@ -138,7 +138,7 @@ public class HunterTests
     }
 
     [Fact]
-    public void J18_AScreenButtonLeansWhilePressedAndTheCanvasFitsTheScreen()
+    public void AScreenButtonLeansWhilePressedAndTheCanvasFitsTheScreen()
     {
         using var world = new World();
         Spawn(world, false);

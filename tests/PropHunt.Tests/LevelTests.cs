@@ -1,4 +1,4 @@
-// J12 room lobby and teams, J13 the prop hunt round, J14 round end and next round: the host's level scene, then the rules they rest on.
+// Room lobby and teams, the prop hunt round, round end and next round: the host's level scene, then the rules they rest on.
 using System.Linq;
 using System.Reflection;
 using ExitGames.Client.Photon;
@@ -81,7 +81,7 @@ public class LevelTests
     #region Jobs
 
     [Fact]
-    public void J12_TheLobbyCountsReadyPlayersThenTheMasterSendsTheTeamsAndTheRoundStarts()
+    public void TheLobbyCountsReadyPlayersThenTheMasterSendsTheTeamsAndTheRoundStarts()
     {
         using var world = new World();
         var settings = EnterLevel(world);
@@ -117,7 +117,7 @@ public class LevelTests
     }
 
     [Fact]
-    public void J13_TheRoundTellsEachTeamItsPartOpensTheDoorAfterTheHideTimeAndSendsLatePlayersToSpectate()
+    public void TheRoundTellsEachTeamItsPartOpensTheDoorAfterTheHideTimeAndSendsLatePlayersToSpectate()
     {
         using var world = new World();
         StartRound(world);
@@ -145,7 +145,7 @@ public class LevelTests
     }
 
     [Fact]
-    public void J14_AWipedTeamEndsTheRoundWithTheGameEndRewardsThenCycleReplaysTheLevelAsRoundTwo()
+    public void AWipedTeamEndsTheRoundWithTheGameEndRewardsThenCycleReplaysTheLevelAsRoundTwo()
     {
         using var world = new World();
         var settings = StartRound(world);

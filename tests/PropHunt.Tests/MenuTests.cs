@@ -1,4 +1,4 @@
-// J2–J8: the main menu's jobs through the host's menu scene; then the rules they rest on.
+// The main menu's jobs through the host's menu scene; then the rules they rest on.
 using System.Collections.Generic;
 using System.Linq;
 using PropHunt;
@@ -49,7 +49,7 @@ public class MenuTests
     #region Jobs
 
     [Fact]
-    public void J2_RoomListShowsARowPerRoomWithinOnePeriodOrTheNoRoomsText()
+    public void RoomListShowsARowPerRoomWithinOnePeriodOrTheNoRoomsText()
     {
         using var world = Menu();
         world.Click(Canvas, "MenuUI", "ChangeWindow", (int)MenuState.RoomList);
@@ -67,7 +67,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J3_AutoMatchRollsTheLaunchAdThenCreatesAPublicRoomAndLoadsItsScene()
+    public void AutoMatchRollsTheLaunchAdThenCreatesAPublicRoomAndLoadsItsScene()
     {
         using var world = Menu();
         var launch = Ad("launch");
@@ -88,7 +88,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J4_HostingCreatesTheRoomWithTheSelectionMergedWithTheScenesConfig()
+    public void HostingCreatesTheRoomWithTheSelectionMergedWithTheScenesConfig()
     {
         using var world = Menu();
         world.Click(Canvas, "MenuUI", "ChangeWindow", (int)MenuState.HostRoom);
@@ -111,7 +111,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J5_APasswordRowAsksForThePasswordAndAnOpenRowJoins()
+    public void APasswordRowAsksForThePasswordAndAnOpenRowJoins()
     {
         using var world = Menu();
         AddRoom("Open", 8);
@@ -135,7 +135,7 @@ public class MenuTests
 
     [Theory]
     [InlineData(1, "asia")]
-    public void J6_ChangeServerCloudDisconnectsFirstThenConnectsToTheRegionAsked(int id, string region)
+    public void ChangeServerCloudDisconnectsFirstThenConnectsToTheRegionAsked(int id, string region)
     {
         using var world = Menu();
         world.Click(Canvas, "MenuUI", "ChangeServerCloud", id);
@@ -150,7 +150,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J7_WindowsEscapeAdsGdprMoreGamesNameAndQuit()
+    public void WindowsEscapeAdsGdprMoreGamesNameAndQuit()
     {
         using var world = Menu();
         foreach (var w in new[] { MenuState.HostRoom, MenuState.Options, MenuState.Exit })
@@ -197,7 +197,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J7_KickMessagesShowFromThePrefAndTheGameFlagsAndClose()
+    public void KickMessagesShowFromThePrefAndTheGameFlagsAndClose()
     {
         using var world = new World();
         PlayerPrefs.SetInt("Kick", 1);
@@ -215,7 +215,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J8_OptionsLoadSaveOnCloseComeBackAtNextStartAndReset()
+    public void OptionsLoadSaveOnCloseComeBackAtNextStartAndReset()
     {
         using var world = Menu();
         world.Click(Canvas, "MenuUI", "ChangeWindow", (int)MenuState.Options);

@@ -1,4 +1,4 @@
-// J15 prop player and J16 bonuses: the host's level scene, then the rules they rest on.
+// Prop player and bonuses: the host's level scene, then the rules they rest on.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -70,7 +70,7 @@ public class PropTests
     #region Jobs
 
     [Fact]
-    public void J15_ANewPropPlayerAimsAtThePropInFrontAndETakesItsShapeForItsPrice()
+    public void ANewPropPlayerAimsAtThePropInFrontAndETakesItsShapeForItsPrice()
     {
         using var world = new World();
         var player = StartAsProp(world);
@@ -99,7 +99,7 @@ public class PropTests
     }
 
     [Fact]
-    public void J16_AKeyAppliesItsSlotsBonusForItsPriceAndTheLockStopsShapingMovingAndTurning()
+    public void AKeyAppliesItsSlotsBonusForItsPriceAndTheLockStopsShapingMovingAndTurning()
     {
         using var world = new World();
         var player = StartAsProp(world);

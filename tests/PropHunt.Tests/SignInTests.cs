@@ -1,4 +1,4 @@
-// J1: the first start of the game gets a name and registers; a second start signs in by profile; a refused sign-in says so.
+// The first start of the game gets a name and registers; a second start signs in by profile; a refused sign-in says so.
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;

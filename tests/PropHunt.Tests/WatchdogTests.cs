@@ -1,4 +1,4 @@
-// J9: the connection checker inside the menu scene; then its rules: the timeout, the watchers' order, one fetch at a time.
+// The connection checker inside the menu scene; then its rules: the timeout, the watchers' order, one fetch at a time.
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -32,7 +32,7 @@ public class WatchdogTests
     static int Pings(World world) => Requests(world).Count(r => r == "/ping");
 
     [Fact]
-    public void J9_TheServiceLostIsReportedOnceAfterTheTimeoutThenWhatIsMissingIsFetchedInOrderAndTheMenuReturns()
+    public void TheServiceLostIsReportedOnceAfterTheTimeoutThenWhatIsMissingIsFetchedInOrderAndTheMenuReturns()
     {
         using var world = new World();
         SignInBeforeFirstPing(world);
