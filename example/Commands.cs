@@ -437,7 +437,7 @@ public class Commands
         }
         if (typeof(Component).IsAssignableFrom(type))
         {
-            return Find(text).transform.GetComponent(type.Name) ?? throw new ArgumentException(text + " has no " + type.Name);
+            return Find(text).GetComponent(type) ?? throw new ArgumentException(text + " has no " + type.Name);
         }
         if (type == typeof(float))
         {

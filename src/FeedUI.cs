@@ -18,7 +18,7 @@ public class FeedUI : MonoBehaviour
     #region Public methods
     public void AddLine(string text, float time = float.NaN)
     {
-        GameObject template = Instantiate(_linePrefab) as GameObject;
+        GameObject template = Instantiate(_linePrefab);
         template.GetComponent<FeedLine>().Init(text,time);
         // Passing false keeps the prefab's own layout values under the panel.
         template.transform.SetParent(_contentPanel, false);

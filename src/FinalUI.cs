@@ -33,7 +33,7 @@ public class FinalUI : MonoBehaviour
 
     public void AddReward(string label, int summ)
     {
-        GameObject line = Instantiate(_linePrefab, _content) as GameObject;
+        GameObject line = Instantiate(_linePrefab, _content);
         RewardUI rui = line.GetComponent<RewardUI>();
         rui.SetLabel(label);
         rui.SetSumm(summ);

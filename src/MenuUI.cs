@@ -427,7 +427,7 @@ public class MenuUI : MonoBehaviour
 
     public void ShowMoreGames()
     {
-        var ps = (PromoSDK)FindObjectOfType(typeof(PromoSDK));
+        var ps = FindObjectOfType<PromoSDK>();
         ps.OpenBrowser("menu");
         PropHunt.Metrica.Segue(PropHunt.Metrica.SegueDestination.more_games);
     }

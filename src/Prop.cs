@@ -53,7 +53,7 @@ public class Prop : bl_MonoBehaviour
 
     public GameObject GetModel(bool remote = false)
     {
-        GameObject model = (GameObject)Instantiate(gameObject);
+        GameObject model = Instantiate(gameObject);
 
 
         System.Action<Transform> clearTr = null;

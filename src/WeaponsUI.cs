@@ -66,8 +66,6 @@ public class WeaponsUI : MonoBehaviour
         var clickFirstBtn = new EventTrigger.TriggerEvent();
         clickFirstBtn.AddListener((data) =>
         {
-            var pointerData = (PointerEventData)data;
-
             // Marks the click as consumed.
             data.Use();
             if (_opened)
@@ -96,8 +94,6 @@ public class WeaponsUI : MonoBehaviour
             int idx = i;
             clickOtherBtn.AddListener((data) =>
             {
-                var pointerData = (PointerEventData)data;
-
                 data.Use();
                 if (_opened)
                 {

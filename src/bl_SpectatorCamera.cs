@@ -50,7 +50,7 @@ public class bl_SpectatorCamera : bl_MonoBehaviour
     void UpdateOtherList()
     {
         OtherList.Clear();
-        bl_PlayerSettings[] Others = FindObjectsOfType<bl_PlayerSettings>() as bl_PlayerSettings[];
+        bl_PlayerSettings[] Others = FindObjectsOfType<bl_PlayerSettings>();
         foreach (bl_PlayerSettings o in Others)
         {
             // Team.All accepts every player.

@@ -52,7 +52,6 @@ public class Object
     public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => EngineHost.Clone(original, null, position, rotation);
 
     public static T FindObjectOfType<T>() where T : Object => EngineHost.Find(typeof(T)).OfType<T>().FirstOrDefault();
-    public static Object FindObjectOfType(Type type) => EngineHost.Find(type).FirstOrDefault();
     public static T[] FindObjectsOfType<T>() where T : Object => EngineHost.Find(typeof(T)).OfType<T>().ToArray();
     #endregion
 }
@@ -68,7 +67,6 @@ public class Component : Object
 
     public bool CompareTag(string tag) => _gameObject.CompareTag(tag);
     public T GetComponent<T>() => _gameObject.GetComponent<T>();
-    public Component GetComponent(string type) => _gameObject.Components.FirstOrDefault(c => c.GetType().Name == type);
     public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
     public void GetComponents<T>(List<T> results) => _gameObject.GetComponents(results);
     public T GetComponentInParent<T>() => (T)(object)GetComponentInParent(typeof(T));

@@ -105,14 +105,14 @@ namespace PropHunt.Input.UI{
 
 		private void Start ()
 		{
-			canvasGroup = GetComponent ("CanvasGroup") as CanvasGroup;
+			canvasGroup = GetComponent<CanvasGroup> ();
 			_returnHandle = true;
-			var rt = GetComponent ("RectTransform") as RectTransform;
+			var rt = GetComponent<RectTransform> ();
 			rt.pivot = Vector2.one * 0.5f;
 			var temp = transform;
 			do {
 				if (temp.GetComponent<Canvas> () != null) {
-					_canvas = temp.GetComponent ("RectTransform") as RectTransform;
+					_canvas = temp.GetComponent<RectTransform> ();
 					break;
 				}
 				temp = temp.parent;
