@@ -83,8 +83,7 @@ public static class RequestExtension
             throw new Exception("not found path for request: " + rq);
         }
         
-        var path = _pathes[rq];
-        return path;
+        return _pathes[rq];
     }
 
     public static string url(this Request rq)

@@ -64,8 +64,7 @@ public class ConnectionChecker : Singleton<ConnectionChecker>
                 var res = new Promise<PriceConfig>();
                 ApiManager.SendRequest<Product[]>(Request.pricesConfig).Then(x =>
                 {
-                    var pConfig = new PriceConfig { products = x };
-                    res.Resolve(pConfig);
+                    res.Resolve(new PriceConfig { products = x });
                 }).Catch(e => res.Reject(e));
                 return res;
             }) { m_error = ConnectionError.api },
@@ -74,8 +73,7 @@ public class ConnectionChecker : Singleton<ConnectionChecker>
                 var res = new Promise<AdvertConfig>();
                 ApiManager.SendRequest<EventAdverts[]>(Request.advertConfig).Then(x =>
                 {
-                    var pConfig = new AdvertConfig { eventConfigs = x };
-                    res.Resolve(pConfig);
+                    res.Resolve(new AdvertConfig { eventConfigs = x });
                 }).Catch(e => res.Reject(e));
                 return res;
             }) { m_error = ConnectionError.api },

@@ -118,8 +118,7 @@ public class Detector : bl_MonoBehaviour
                             var mask = Physics.DefaultRaycastLayers - (1 << 9);
                             if (Physics.Raycast(this._camera.position, targetPoint - this._camera.position, out hit, dist, mask))
                             {
-                                var hitType = hit.transform.GetComponentInParent(this._type);
-                                Component hitProp = hitType;
+                                Component hitProp = hit.transform.GetComponentInParent(this._type);
                                 if (hitProp != null && hitProp == keyProp)
                                 {
                                     Debug.DrawLine(this._camera.position, targetPoint, Color.green, Time.deltaTime);
@@ -130,12 +129,7 @@ public class Detector : bl_MonoBehaviour
                             }
                             return false;
                         })
-                        .OrderBy(x =>
-                        {
-                            var targetPoint = x.Value;
-                            var dist = (x.Key.transform.position - this._camera.position).sqrMagnitude;
-                            return dist;
-                        })
+                        .OrderBy(x => (x.Key.transform.position - this._camera.position).sqrMagnitude)
                     select kv.Key
                 ).FirstOrDefault();
                 prop = targetProp;
@@ -150,8 +144,7 @@ public class Detector : bl_MonoBehaviour
                 if (Physics.Raycast(this._camera.position, this._camera.forward, out hit, dist, mask))
                 {
                     Debug.DrawLine(this._camera.position, (this._camera.position + this._camera.forward * dist), Color.red, Time.deltaTime);
-                    var hitType = hit.transform.GetComponentInParent(this._type);
-                    Component hitProp = hitType;
+                    Component hitProp = hit.transform.GetComponentInParent(this._type);
                     if (hitProp == null || allProps.Contains(hitProp) == false)
                     {
                         prop = null;

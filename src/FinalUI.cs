@@ -21,11 +21,10 @@ public class FinalUI : MonoBehaviour
     /// <param name="remainingSeconds">remaining time till end of round</param>
     public void SetTimeLeft(int remainingSeconds)
     {
-        int seconds = 60;
         int seconds_in_minute = 60;
         // For example, 135 gives mm 2 and ss 15. Minutes wrap at 60, so 3700 gives mm 1 and ss 40.
         int ss = Mathf.FloorToInt(remainingSeconds % seconds_in_minute);
-        int mm = Mathf.FloorToInt((remainingSeconds / seconds) % seconds_in_minute);
+        int mm = Mathf.FloorToInt((remainingSeconds / seconds_in_minute) % seconds_in_minute);
 
         string timeFormat = bl_UtilityHelper.GetTimeFormat(mm, ss);
         _timerTxt.text = timeFormat;

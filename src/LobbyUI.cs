@@ -83,10 +83,7 @@ public class LobbyUI: bl_PhotonHelper
         // is cached.
         go.GetComponent<LobbyPlayerUI>().Init(player, this);
 
-        Transform parent = null;
-        parent = _playersPanel;
-
-        go.transform.SetParent(parent, false);
+        go.transform.SetParent(_playersPanel, false);
 
         _cachePlayerLobby.Add(go.GetComponent<LobbyPlayerUI>());
     }

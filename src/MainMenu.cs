@@ -154,8 +154,7 @@ public class MainMenu : bl_PhotonHelper
     /// </summary>
     public void OnEnterName(string name)
     {
-        playerName = name;
-        playerName = playerName.Replace("\n", string.Empty);
+        playerName = name.Replace("\n", string.Empty);
         _interface.Fade();
         //save the player name in Photon (This is to use in all other levels)
         PhotonNetwork.playerName = playerName;
@@ -229,7 +228,6 @@ public class MainMenu : bl_PhotonHelper
 
     protected void _CreateRoom(string roomName, int maxPlayers, ExitGames.Client.Photon.Hashtable roomProperties)
     {
-        var lobbyProps = _PropKeys;
         PhotonNetwork.CreateRoom(roomName, new RoomOptions()
         {
             MaxPlayers = (byte)maxPlayers,
@@ -237,7 +235,7 @@ public class MainMenu : bl_PhotonHelper
             IsOpen = true,
             CustomRoomProperties = roomProperties,
             CleanupCacheOnLeave = true,
-            CustomRoomPropertiesForLobby = lobbyProps,
+            CustomRoomPropertiesForLobby = _PropKeys,
             PublishUserId = true
 
         }, null);

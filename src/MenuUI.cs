@@ -511,8 +511,7 @@ public class MenuUI : MonoBehaviour
 
     public void ShowDisconnectionMessage()
     {
-        var m = DisconnectMessages.m_disconnectedMessage;
-        m.gameObject.SetActive(true);
+        DisconnectMessages.m_disconnectedMessage.gameObject.SetActive(true);
     }
 
     public void CloseConnectionErrorMessage()

@@ -151,14 +151,12 @@ public class Prop : bl_MonoBehaviour
         {
             col.sharedMaterial = Resources.Load<PhysicMaterial>("ZeroFriction");
         }
-        model = tr.gameObject;
-        return model;
+        return tr.gameObject;
     }
 
     public string GetName()
     {
-        string name = gameObject.name;
-        return name;
+        return gameObject.name;
     }
 
     public float GetVolume()
@@ -166,8 +164,7 @@ public class Prop : bl_MonoBehaviour
         Collider[] colliders = GetComponentsInChildren<Collider>();
         Bounds bounds = Utils.BoundingBox(colliders);
         Vector3 size = bounds.size;
-        float sizeFloat = (size.x + size.y + size.z) / 3f;
-        return sizeFloat;
+        return (size.x + size.y + size.z) / 3f;
     }
 
     private void OnTriggerEnter(Collider other)

@@ -62,9 +62,7 @@ public class RigidbodyCharController : bl_MonoBehaviour
         if (stopEffects.Length == 0)
         {
             //calculate how fast we should be moving
-            Vector3 targetVelocity = PropHunt.Input.Input.MoveInput();
-
-            this._targetVelocity = targetVelocity;
+            _targetVelocity = PropHunt.Input.Input.MoveInput();
             if (_holded == true && _targetVelocity.sqrMagnitude > 0f)
             {
                 _holded = false;

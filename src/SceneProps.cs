@@ -49,9 +49,7 @@ public class SceneProps : MonoBehaviour
             case 5: props = m_4props; break;
         }
         int index = Random.Range(0, props.Count);
-        Prop rndProp = props[index];
-
-        return rndProp;
+        return props[index];
     }
 
 

@@ -61,7 +61,6 @@ public class Settings
         // PlayerPrefs at once.
         set
         {
-            bool before = instance._gdpr;
             instance._gdpr = value;
           
             Save();
@@ -89,11 +88,10 @@ public class Settings
 
     public static Settings GetDefaults()
     {
-        Settings c = new Settings
+        return new Settings
         {
             _sensitive = bl_GameData.Instance.DefaultSensitivity,
         };
-        return c;
     }
 
     public static void Save()

@@ -30,9 +30,7 @@ public abstract class Singleton<T> : MonoBehaviour where T: MonoBehaviour
             // With none registered, a new GameObject named after T is created.
             if (_instanceHolder.value == null)
             {
-                var o = new GameObject(typeof(T).ToString());
-                var inst = o.AddComponent<T>();
-                return inst;
+                return new GameObject(typeof(T).ToString()).AddComponent<T>();
             }
 
             return _instanceHolder.value;

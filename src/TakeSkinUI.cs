@@ -27,8 +27,7 @@ public class TakeSkinUI : MonoBehaviour
                 var prop = propDetector.AimedProp.GetComponent<Prop>();
                 bool isAffordable = PlayerInfo.Instance.money >= prop.m_propSkinCost;
 
-                bool isAvaliable = true;
-                _btn.SetPrice(prop.m_propSkinCost, isAvaliable);
+                _btn.SetPrice(prop.m_propSkinCost, true);
 
                 // The default highlight is used when affordable, otherwise unavailableColor. It is
                 // reapplied every frame while aimed.

@@ -211,7 +211,6 @@ public class ThirdPersonOrbitCamBasic : bl_MonoBehaviour
     bool ViewingPosCheck(Vector3 targetPos, Vector3 originPos)
     {
         RaycastHit hitInfo;
-        float distance = (targetPos - originPos).magnitude;
         // Only layer 10 blocks the camera.
         int cullingMask = 1 << 10;
 

@@ -34,9 +34,8 @@ public class Timer: bl_MonoBehaviour, IPunObservable {
     {
         if (!_running) return;
 
-        float elapsedTime = -1f;
         // For example, a duration of 120 started at network time 1000 gives 90 at time 1030.
-        elapsedTime = _duration - ((float)PhotonNetwork.time - _timeReference);
+        float elapsedTime = _duration - ((float)PhotonNetwork.time - _timeReference);
         if (elapsedTime > 0)
         { 
             m_currentTime = elapsedTime;

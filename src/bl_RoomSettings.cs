@@ -78,8 +78,7 @@ public class bl_RoomSettings : bl_MonoBehaviour, RoomLobby.IDelegate
     void GetRoomInfo()
     {
         var cp = PhotonNetwork.room.CustomProperties;
-        GameMode mode = GetGameMode;
-        m_GameMode = mode;
+        m_GameMode = GetGameMode;
         TimeManager.m_RoundStyle = (RoundStyle)cp["GamePerRounds"];
 
         AudioListener.volume = PlayerPrefs.GetFloat("ph.settings.volume", 1.0f);

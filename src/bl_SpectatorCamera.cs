@@ -94,8 +94,7 @@ public class bl_SpectatorCamera : bl_MonoBehaviour
             // Orbits a point 1 unit above the target along the rotated up axis.
             Vector3 TargettPoint = target.position + rotation * new Vector3(0, 1);
             Vector3 position = TargettPoint + rotation * new Vector3(0.0f, 0.0f, -CurrentDistance);
-            float OldDistance = 0.0f;
-            OldDistance = distance;
+            float OldDistance = distance;
             // Check for Collition with the wall
             if (!ReverseViewingPosCheck(position, TargettPoint, ref CurrentDistance))
             {
