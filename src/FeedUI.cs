@@ -18,14 +18,14 @@ public class FeedUI : MonoBehaviour
     #region Public methods
     public void AddLine(string text, float time = float.NaN)
     {
-        GameObject template = Instantiate(_linePrefab);
-        template.GetComponent<FeedLine>().Init(text,time);
+        GameObject line = Instantiate(_linePrefab);
+        line.GetComponent<FeedLine>().Init(text,time);
         // Passing false keeps the prefab's own layout values under the panel.
-        template.transform.SetParent(_contentPanel, false);
+        line.transform.SetParent(_contentPanel, false);
         // With head the newest line goes on top. With tail it stays last.
         if(m_addTo == EAddTo.head)
         {
-            template.transform.SetAsFirstSibling();
+            line.transform.SetAsFirstSibling();
         }
     }
 

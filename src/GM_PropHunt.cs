@@ -46,10 +46,10 @@ public class GM_PropHunt : GameModeBase
 	}
 
 	public override Team GetWinnerTeam(){
-		var red = PhotonNetwork.playerList;
+		var players = PhotonNetwork.playerList;
 		// This checks the full player list, not just playing players. If nobody is on Delta, All
 		// is true and Recon wins.
-		bool hunted = red.Where(pl => PlayerProperties.GetPlayerTeam(pl) == Team.Delta).All(pl => PlayerProperties.GetDeaths(pl) > 0);
+		bool hunted = players.Where(pl => PlayerProperties.GetPlayerTeam(pl) == Team.Delta).All(pl => PlayerProperties.GetDeaths(pl) > 0);
 		return hunted ? Team.Recon : Team.Delta;
 	}
 

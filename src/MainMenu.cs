@@ -184,8 +184,8 @@ public class MainMenu : bl_PhotonHelper
              var start = (float)props["GameStart"];
              var time = (int)props["RoundTime"];
 
-             var passed = start + time - PhotonNetwork.time;
-             return passed;
+             var remaining = start + time - PhotonNetwork.time;
+             return remaining;
          });
         if (roomList.Length > 0)
         {

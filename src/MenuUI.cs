@@ -212,9 +212,9 @@ public class MenuUI : MonoBehaviour
         MaxKillsText.text = _roomKillsOptions[_roomKillsSelected] + " Kills";
     }
 
-    public void ChangeMaxPing(bool fowr)
+    public void ChangeMaxPing(bool forward)
     {
-        if (fowr)  //next
+        if (forward)  //next
         {
             if (_maxPingSelected >= _maxPingOptions.Length - 1)
             {

@@ -125,9 +125,9 @@ internal static class RoomProperties
 		return _GetProperty(room, Keys.RoomPassword, string.Empty);
 	}
 
-	public static void SetScenePass(this Room room, string name)
+	public static void SetScenePass(this Room room, string password)
 	{
-		_SetProperty(room, Keys.RoomPassword, name);
+		_SetProperty(room, Keys.RoomPassword, password);
 	}
 
 	public static float GetStartRef(this Room room)

@@ -26,12 +26,12 @@ public class RoundTimeUI : bl_MonoBehaviour
     /// </summary>
     void TimeControll()
     {
-        int timeSeconds = 60;
+        int secsPerMinute = 60;
 
         // Rounds up, so 125.3 s shows as 126 s, which is minutes 2 and seconds 6.
         float time = Mathf.CeilToInt(_roundTime.CurrentTime);
-        int seconds = Mathf.FloorToInt(time % timeSeconds);
-        int minutes = Mathf.FloorToInt(time / timeSeconds % timeSeconds);
+        int seconds = Mathf.FloorToInt(time % secsPerMinute);
+        int minutes = Mathf.FloorToInt(time / secsPerMinute % secsPerMinute);
 
         string currentTime = bl_UtilityHelper.GetTimeFormat(minutes, seconds);
         _timeTxt.text = currentTime;

@@ -100,10 +100,10 @@ public class ThirdPersonOrbitCamBasic : bl_MonoBehaviour
         Vector3 noCollisionOffset = targetCamOffset;
 
         Vector3 targetPos = baseTempPosition + aimRotation * targetCamOffset;
-        float xxx = DoubleViewingPosCheck(baseTempPosition, targetPos);
+        float obstructionDepth = DoubleViewingPosCheck(baseTempPosition, targetPos);
         // The offset keeps its direction but is shortened by the obstruction depth. For example, a
         // length of 2 with 0.7 blocked gives 1.3.
-        Vector3 finalPivotOffset = noCollisionOffset.normalized * (noCollisionOffset.magnitude - xxx);
+        Vector3 finalPivotOffset = noCollisionOffset.normalized * (noCollisionOffset.magnitude - obstructionDepth);
         smoothPivotOffset = Vector3.Lerp(smoothPivotOffset, targetPivotOffset, smooth * Time.deltaTime);
         // With a negative z offset, a smaller z lies farther behind the player. Moving out eases
         // at twice the smooth rate, while moving in snaps at once so the camera does not stay
@@ -151,12 +151,12 @@ public class ThirdPersonOrbitCamBasic : bl_MonoBehaviour
     public void ResetTargetOffsets()
     {
         Collider[] colliders = player.GetComponentsInChildren<Collider>();
-        Vector3 bounds = Utils.BoundingBox(colliders).extents;
+        Vector3 extents = Utils.BoundingBox(colliders).extents;
         // The camera offset is scaled by the average extent over 0.5, capped at 1. An average
         // extent of 0.25 gives half of camOffset.
-        float mm = (bounds.x + bounds.y + bounds.z) / 3;
-        SetTargetOffsets(pivotOffset * bounds.y + new Vector3(0, bounds.y, 0),
-            camOffset * Mathf.Clamp01(mm / 0.5f) + new Vector3(bounds.x, 0, 0));
+        float averageExtent = (extents.x + extents.y + extents.z) / 3;
+        SetTargetOffsets(pivotOffset * extents.y + new Vector3(0, extents.y, 0),
+            camOffset * Mathf.Clamp01(averageExtent / 0.5f) + new Vector3(extents.x, 0, 0));
     }
 
     public void ResetYCamOffset()

@@ -35,12 +35,12 @@ public class Timer: bl_MonoBehaviour, IPunObservable {
         if (!_running) return;
 
         // For example, a duration of 120 started at network time 1000 gives 90 at time 1030.
-        float elapsedTime = _duration - ((float)PhotonNetwork.time - _timeReference);
-        if (elapsedTime > 0)
+        float remainingTime = _duration - ((float)PhotonNetwork.time - _timeReference);
+        if (remainingTime > 0)
         { 
-            m_currentTime = elapsedTime;
+            m_currentTime = remainingTime;
         }
-        else if (elapsedTime <= 0.001 && !_ended)
+        else if (remainingTime <= 0.001 && !_ended)
         {
             // end current round, once: the timer still counts as running until stopped
             FinishRound();

@@ -14,7 +14,7 @@ namespace PropHunt
         /// <summary>
         /// The overall response fills gameplay and prices at once, and leaves adverts untouched.
         /// </summary>
-        static Action<CompleteConfig> retrievePrices = (CompleteConfig x) =>
+        static Action<CompleteConfig> overallConfigRetrieved = (CompleteConfig x) =>
         {
             gameConfig = x.gameplay;
             priceConfig = new PriceConfig() { products = x.prices };
@@ -59,7 +59,7 @@ namespace PropHunt
             switch (opt)
             {
                 case 1:
-                    ApiManager.SendRequest<CompleteConfig>(Request.overallConfig).Then(retrievePrices);
+                    ApiManager.SendRequest<CompleteConfig>(Request.overallConfig).Then(overallConfigRetrieved);
                     break;
                 case 2:
                     ApiManager.SendRequest<GameConfigServer>(Request.gameConfig).Then(gameConfigRetrieved);

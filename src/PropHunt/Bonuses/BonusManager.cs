@@ -88,7 +88,7 @@
               PlayerEquip[eqippedIndex] = AllBonuses[allIndex];
           }
 
-          public BonusBase GetGunOnListById(int id)
+          public BonusBase GetBonusOnListById(int id)
           {
               BonusBase bonus = null;
               if (AllBonuses.Exists(x => x.bonusId == id))
