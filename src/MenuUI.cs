@@ -355,16 +355,16 @@ public class MenuUI : MonoBehaviour
     }
 
     /// <summary>
-    /// Index 9 of MenusUI is the team password window.
+    /// The EnterPassword entry of MenusUI is the team password window.
     /// </summary>
     public void ShowTeamPassField()
     {
-        MenusUI[9].SetActive(true);
+        MenusUI[(int)MenuState.EnterPassword].SetActive(true);
     }
 
     public void CloseTeamPassField()
     {
-        MenusUI[9].SetActive(false);
+        MenusUI[(int)MenuState.EnterPassword].SetActive(false);
     }
 
     public void ShowRoomPassField()
@@ -477,13 +477,13 @@ public class MenuUI : MonoBehaviour
     public Hashtable RoomProps(RoomCreateMode creationMode = RoomCreateMode.fromUI)
     {
         // In random mode the map, time and game mode are drawn from their option arrays, and round
-        // style is always 2.
+        // style is always Cycle.
         int scene = creationMode == RoomCreateMode.random ? UnityEngine.Random.Range(0, _lobby.m_scenes.Count) : CurrentScene;
         int roomTime = creationMode == RoomCreateMode.random ? UnityEngine.Random.Range(0, _roomTimeOptions.Length) : _roomTimeSelected;
         int gmMode = creationMode == RoomCreateMode.random ? UnityEngine.Random.Range(0, _gameModes.Length) : _gameModeSelected;
-        // A RoundStyle value of 2 means per-round play and 1 means the other style, mapped from
-        // GamePerRounds when creating from the UI.
-        RoundStyle roundsStyle = (RoundStyle)(creationMode == RoomCreateMode.random ? 2 : GamePerRounds ? 2 : 1);
+        // Cycle means per-round play and OneMacht the other style, mapped from GamePerRounds when
+        // creating from the UI.
+        RoundStyle roundsStyle = creationMode == RoomCreateMode.random ? RoundStyle.Cycle : GamePerRounds ? RoundStyle.Cycle : RoundStyle.OneMacht;
 
         Hashtable roomProp = new Hashtable();
         roomProp.Add("GameMode", (GameMode)Enum.Parse(typeof(GameMode), _gameModes[gmMode]));
@@ -579,18 +579,18 @@ public class MenuUI : MonoBehaviour
 
 
     /// <summary>
-    /// Window ids 4, 5 and 8 go back to the main menu, and id 1 goes to Exit. Other windows ignore
-    /// Escape.
+    /// The HostRoom, Options and Exit windows go back to the main menu, and the main menu goes to
+    /// Exit. Other windows ignore Escape.
     /// </summary>
     public void GoBack()
     {
-        int[] fmapE = new int[] { 4, 5, 8 };
-        int[] qmenu = new int[] { 1 };
-        if (fmapE.Contains(_currentWindowId))
+        int[] toMainMenu = new int[] { (int)MenuState.HostRoom, (int)MenuState.Options, (int)MenuState.Exit };
+        int[] toExit = new int[] { (int)MenuState.MainMenu };
+        if (toMainMenu.Contains(_currentWindowId))
         {
             _ChangeWindow(MenuState.MainMenu);
         }
-        else if (qmenu.Contains(_currentWindowId))
+        else if (toExit.Contains(_currentWindowId))
         {
             _ChangeWindow(MenuState.Exit);
         }

@@ -461,7 +461,7 @@ public class bl_RoomSettings : bl_MonoBehaviour, RoomLobby.IDelegate
         if (nextLevel == -1)
         {
             PhotonNetwork.LeaveRoom(true);
-            bl_UtilityHelper.LoadLevel(0);
+            bl_UtilityHelper.LoadLevel(UnityConstants.Scenes.MainMenu);
             return;
         }
         
@@ -472,7 +472,7 @@ public class bl_RoomSettings : bl_MonoBehaviour, RoomLobby.IDelegate
         }
         else
         {
-            bl_UtilityHelper.LoadLevel(0);
+            bl_UtilityHelper.LoadLevel(UnityConstants.Scenes.MainMenu);
         }
     }
 

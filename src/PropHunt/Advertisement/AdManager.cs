@@ -106,8 +106,8 @@ namespace PropHunt.Advertisement
                     cb();
                 }
             });
-            // One-shot timer: 3000 ms delay, and a period of -1 stops it repeating.
-            t.Change(3000, -1);
+            // One-shot timer: 3000 ms delay, and an infinite period stops it repeating.
+            t.Change(3000, Timeout.Infinite);
         }
 
         /// <summary>
@@ -138,7 +138,7 @@ namespace PropHunt.Advertisement
                     cb();
                 }
             });
-            t.Change(3000, -1);
+            t.Change(3000, Timeout.Infinite);
         }
 
         public static void SettingsEnter(Action callback = null) 
